@@ -1,0 +1,19 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace QuaraRia.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class AddEditApplianceBLE : ContentPage
+    {
+        public AddEditApplianceBLE()
+        {
+            InitializeComponent();
+            NavigationPage.SetHasNavigationBar(this, false);
+        }
+        protected override bool OnBackButtonPressed()
+        {
+            return true;
+        }
+    }
+}

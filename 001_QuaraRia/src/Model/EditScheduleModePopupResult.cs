@@ -1,0 +1,11 @@
+using QuaraRia.Common.Constants;
+using MobileControls.Common.Validation;
+
+namespace QuaraRia.Model
+{
+    public class EditScheduleModePopupResult : ValidatableBase
+    {
+        public ScheduleMode Mode { get; set; }
+        public DirectSchedulePeriod SelectedSchedulePeriod { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace QuaraRia.Model
+{
+    public class RegisterNotificationRequest
+    {
+        public string RegistrationId { get; set; }
+        public string PnsHandle { get; set; }
+    }
+}

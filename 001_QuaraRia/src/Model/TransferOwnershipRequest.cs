@@ -1,0 +1,10 @@
+using System;
+
+namespace QuaraRia.Model
+{
+    public class TransferOwnershipRequest
+    {
+        public Guid SiteId { get; set; }
+        public Guid ToUserId { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+using MobileControls.Common.Validation;
+using System;
+
+namespace QuaraRia.Model
+{
+    public class DeleteDirectZoneRequest : ValidatableBase
+    {
+        public Guid Id { get; set; }
+        public Guid SiteId { get; set; }
+    }
+}

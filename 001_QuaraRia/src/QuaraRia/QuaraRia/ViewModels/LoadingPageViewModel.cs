@@ -1,0 +1,11 @@
+using Prism.Navigation;
+
+namespace QuaraRia.ViewModels
+{
+    public class LoadingPageViewModel : BaseViewModel
+    {
+        public LoadingPageViewModel(INavigationService navigationService) : base(navigationService)
+        {
+        }
+    }
+}

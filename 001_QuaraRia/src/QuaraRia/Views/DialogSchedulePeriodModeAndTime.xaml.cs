@@ -1,0 +1,27 @@
+using QuaraRia.Settings;
+using QuaraRia.ViewModels;
+using QuaraRia.Models;
+using QuaraRia.Converters;
+using QuaraRia.Controls;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using Rg.Plugins.Popup.Extensions;
+
+namespace QuaraRia.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class DialogSchedulePeriodModeAndTime : CustomPopupPage
+	{
+		public DialogSchedulePeriodModeAndTime()
+		{
+			InitializeComponent();
+            NavigationPage.SetHasNavigationBar(this, false);
+		}
+        protected override bool OnBackButtonPressed()
+        {
+            DialogSchedulePeriodModeAndTimeViewModel viewModel = BindingContext as DialogSchedulePeriodModeAndTimeViewModel;
+            viewModel?.CancelCommand.Execute(null);
+            return true;
+        }
+    }
+}

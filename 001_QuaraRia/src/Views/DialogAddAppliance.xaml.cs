@@ -1,0 +1,35 @@
+using System.ComponentModel.DataAnnotations;
+using System.Runtime.CompilerServices;
+using QuaraRia.Common.Helpers;
+using QuaraRia.Common.Models;
+using QuaraRia.Common.Utils;
+using QuaraRia.Controls;
+using QuaraRia.Resources;
+using QuaraRia.ViewModels;
+using QuaraRia.ViewModels.MobileControl;
+using Newtonsoft.Json;
+using Prism.Navigation;
+using Prism.Services;
+using Rg.Plugins.Popup.Animations;
+using Rg.Plugins.Popup.Enums;
+using Syncfusion.XForms.ProgressBar;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace QuaraRia.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class DialogAddAppliance : CustomPopupPage
+    {
+        public DialogAddAppliance()
+        {
+            InitializeComponent();
+            NavigationPage.SetHasNavigationBar(this, false);
+        }
+
+        protected override bool OnBackButtonPressed()
+        {
+            return true;
+        }
+    }
+}

@@ -1,0 +1,20 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace QuaraRia.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class SetScheduleSuccess : ContentPage
+    {
+        public SetScheduleSuccess()
+        {
+            this.InitializeComponent();
+            NavigationPage.SetHasNavigationBar(this, false);
+        }
+
+        protected override bool OnBackButtonPressed()
+        {
+           return true;
+        }
+    }
+}
