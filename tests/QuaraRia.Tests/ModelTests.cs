@@ -1,0 +1,65 @@
+using QuaraRia.Model;
+using Xunit;
+
+namespace QuaraRia.Tests
+{
+    /// <summary>
+    /// The rules the first commit's models carry: validation by their attributes and the texts they compute.
+    /// </summary>
+    public class ModelTests
+    {
+        #region Validation
+
+        [Fact]
+        public void RequiredNameIsReportedUntilFilledIn()
+        {
+            var user = new User { FirstName = "" };
+
+            Assert.False(user.ValidateProperty(nameof(User.FirstName)));
+            Assert.Equal("The FirstName field is required.", user.Errors[nameof(User.FirstName)]);
+            Assert.True(user.HasErrors);
+
+            user.FirstName = "Ann";
+
+            Assert.True(user.ValidateProperty(nameof(User.FirstName)));
+            Assert.Null(user.Errors[nameof(User.FirstName)]);
+            Assert.False(user.HasErrors);
+        }
+
+        #endregion
+
+        #region Computed texts
+
+        [Fact]
+        public void UserNamesDropBackslashes()
+        {
+            var user = new User { FirstName = @"An\n", LastName = @"O\Neil" };
+
+            Assert.Equal("Ann ONeil", user.FullName);
+        }
+
+        [Fact]
+        public void PeriodStartTimeIsShownAsHoursAndMinutes()
+        {
+            Assert.Equal("07:05", new DirectSchedulePeriod { StartTime = 425 }.FormattedStartTime);
+        }
+
+        [Fact]
+        public void PendingInvitationIsShownByItsEmail()
+        {
+            var invitee = new DirectSiteUser { Email = "Ann@Example.COM", IsPendingInvitation = true };
+
+            Assert.Equal("ann@example.com", invitee.FullName);
+            Assert.Equal("A", invitee.Initials);
+        }
+
+        [Fact]
+        public void OwnerEmailIsShownToSecondaryUsersOnly()
+        {
+            Assert.True(new DirectSite { RoleName = "Secondary", PrimaryUserEmail = "owner@example.com" }.IsPrimaryEmailDisplayed);
+            Assert.False(new DirectSite { RoleName = "Primary", PrimaryUserEmail = "owner@example.com" }.IsPrimaryEmailDisplayed);
+        }
+
+        #endregion
+    }
+}
