@@ -1,7 +1,67 @@
+#pragma warning disable 1591
+
 namespace QuaraRia.Droid
 {
+    // <summary>
+    // Klasa utworzona na podstawie zasobów przez rozszerzenie Xamarina Androida.
+    // Nie modyfikuj tego pliku ręcznie. Wprowadzaj zmiany za pomocą zasobu Android Designer
+    // lub aktualizuj zasoby zgodnie z potrzebą i zbuduj ponownie, aby zaktualizować!
+    // </summary>
+    // The ids of 002_QuaraRiaDroid/Resources as aapt assigns them (public.xml fixes the two layouts that
+    // SplashScreenActivity names by number); QuaraRia.Droid.csproj checks them against aapt's R.txt on each build.
+    [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "13.2.2.120")]
     public partial class Resource
     {
+        static Resource()
+        {
+            global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+        }
+
+        public partial class Drawable
+        {
+            public const int ic_launcher = 2130837504;
+            public const int icon = 2130837505;
+
+            static Drawable()
+            {
+                global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+            }
+
+            private Drawable()
+            {
+            }
+        }
+
+        public partial class Layout
+        {
+            public const int Tabbar = 2131427467;
+            public const int Toolbar = 2131427483;
+
+            static Layout()
+            {
+                global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+            }
+
+            private Layout()
+            {
+            }
+        }
+
+        public partial class Style
+        {
+            public const int MainTheme = 2130903040;
+            public const int Theme_Splash = 2130903041;
+
+            static Style()
+            {
+                global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+            }
+
+            private Style()
+            {
+            }
+        }
+
         public partial class Styleable
         {
             private Styleable()
@@ -30,3 +90,4 @@ namespace QuaraRia.Droid
         }
     }
 }
+#pragma warning restore 1591
