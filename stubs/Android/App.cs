@@ -24,7 +24,7 @@ namespace Android.App
 
     /// <summary>
     /// One screen of the app. The base lifecycle methods report to the Application's lifecycle callbacks, as
-    /// Android's do; the phone calls them through the Perform methods.
+    /// Android's do; the phone calls them through MoveTo.
     /// </summary>
     public class Activity : Context
     {
@@ -102,44 +102,38 @@ namespace Android.App
 
         #region Driven by the phone
 
-        internal void PerformCreate()
+        /// <summary>
+        /// Moves the activity to a lifecycle state by calling that state's callback (OnRestart first when a
+        /// stopped activity starts again).
+        /// </summary>
+        internal void MoveTo(LifeState state)
         {
-            OnCreate(null);
-            State = LifeState.Created;
-        }
-
-        internal void PerformStart()
-        {
-            if (State == LifeState.Stopped)
+            switch (state)
             {
-                OnRestart();
+                case LifeState.Created:
+                    OnCreate(null);
+                    break;
+                case LifeState.Started:
+                    if (State == LifeState.Stopped)
+                    {
+                        OnRestart();
+                    }
+                    OnStart();
+                    break;
+                case LifeState.Resumed:
+                    OnResume();
+                    break;
+                case LifeState.Paused:
+                    OnPause();
+                    break;
+                case LifeState.Stopped:
+                    OnStop();
+                    break;
+                case LifeState.Destroyed:
+                    OnDestroy();
+                    break;
             }
-            OnStart();
-            State = LifeState.Started;
-        }
-
-        internal void PerformResume()
-        {
-            OnResume();
-            State = LifeState.Resumed;
-        }
-
-        internal void PerformPause()
-        {
-            OnPause();
-            State = LifeState.Paused;
-        }
-
-        internal void PerformStop()
-        {
-            OnStop();
-            State = LifeState.Stopped;
-        }
-
-        internal void PerformDestroy()
-        {
-            OnDestroy();
-            State = LifeState.Destroyed;
+            State = state;
         }
 
         internal void PerformNewIntent(Intent intent)

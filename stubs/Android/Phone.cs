@@ -201,7 +201,7 @@ namespace AndroidSim
                 var wasTop = activity == TopActivity;
                 if (activity.State == LifeState.Resumed)
                 {
-                    activity.PerformPause();
+                    activity.MoveTo(LifeState.Paused);
                 }
                 Stack.Remove(activity);
                 if (wasTop && _foreground && TopActivity != null)
@@ -257,7 +257,7 @@ namespace AndroidSim
                 var resumed = activity.State == LifeState.Resumed;
                 if (resumed)
                 {
-                    activity.PerformPause();
+                    activity.MoveTo(LifeState.Paused);
                 }
                 var declared = _manifest.Elements("uses-permission").Select(Name).ToList();
                 var results = permissions.Select(p => declared.Contains(p) ? Permission.Granted : Permission.Denied).ToArray();
@@ -269,7 +269,7 @@ namespace AndroidSim
                 activity.OnRequestPermissionsResult(requestCode, permissions, results);
                 if (resumed)
                 {
-                    activity.PerformResume();
+                    activity.MoveTo(LifeState.Resumed);
                 }
             });
         }
@@ -306,7 +306,7 @@ namespace AndroidSim
             {
                 if (top.State == LifeState.Resumed)
                 {
-                    top.PerformPause();
+                    top.MoveTo(LifeState.Paused);
                 }
                 top.PerformNewIntent(intent);
                 Show(top);
@@ -314,12 +314,12 @@ namespace AndroidSim
             }
             if (top != null && top.State == LifeState.Resumed)
             {
-                top.PerformPause();
+                top.MoveTo(LifeState.Paused);
             }
             var activity = (Activity)Activator.CreateInstance(intent.Component);
             activity.Intent = intent;
             Stack.Add(activity);
-            activity.PerformCreate();
+            activity.MoveTo(LifeState.Created);
             Show(activity);
             if (top != null)
             {
@@ -335,11 +335,11 @@ namespace AndroidSim
         {
             if (activity.State == LifeState.Created || activity.State == LifeState.Stopped)
             {
-                activity.PerformStart();
+                activity.MoveTo(LifeState.Started);
             }
             if (activity.State != LifeState.Resumed)
             {
-                activity.PerformResume();
+                activity.MoveTo(LifeState.Resumed);
             }
         }
 
@@ -347,18 +347,18 @@ namespace AndroidSim
         {
             if (activity.State == LifeState.Resumed)
             {
-                activity.PerformPause();
+                activity.MoveTo(LifeState.Paused);
             }
             if (activity.State == LifeState.Paused || activity.State == LifeState.Started)
             {
-                activity.PerformStop();
+                activity.MoveTo(LifeState.Stopped);
             }
         }
 
         private static void Destroy(Activity activity)
         {
             Hide(activity);
-            activity.PerformDestroy();
+            activity.MoveTo(LifeState.Destroyed);
             Stack.Remove(activity);
         }
 
