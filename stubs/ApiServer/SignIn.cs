@@ -64,24 +64,25 @@ namespace ApiServer
         }
 
         /// <summary>
-        /// Signs in a user of the world settings for the policy and redirects back with code and state.
+        /// Signs in a user of the world settings for the policy and redirects back with code and state (or with
+        /// the error, once the client and its redirect URI are known).
         /// </summary>
         private static IResult Authorize(string tenant, string policy, HttpRequest request)
         {
             var q = request.Query;
-            var error = CheckFlow(tenant, policy, q["client_id"]);
-            Uri redirect = null;
-            if (error == null && (!Uri.TryCreate(q["redirect_uri"], UriKind.Absolute, out redirect) || redirect.Scheme != "http" || !redirect.IsLoopback))
+            if (!Uri.TryCreate(q["redirect_uri"], UriKind.Absolute, out var redirect) || redirect.Scheme != "http" || !redirect.IsLoopback || q["client_id"] != ClientId)
             {
-                error = "AADB2C90006: The redirect URI is not registered for the client.";
+                return Results.BadRequest("AADB2C90006: The redirect URI is not registered for the client.");
             }
+            var error = CheckFlow(tenant, policy, q["client_id"]);
             if (error == null && (q["response_type"] != "code" || q["code_challenge_method"] != "S256" || string.IsNullOrEmpty(q["code_challenge"])))
             {
                 error = "AADB2C90055: The response type or the PKCE challenge is not supported.";
             }
+            var state = Uri.EscapeDataString(q["state"].ToString());
             if (error != null)
             {
-                return Results.BadRequest(error);
+                return Results.Redirect($"{q["redirect_uri"]}?error=invalid_request&error_description={Uri.EscapeDataString(error)}&state={state}");
             }
 
             var world = WorldSettings.Current;
@@ -97,7 +98,7 @@ namespace ApiServer
                 Nonce = q["nonce"],
                 Expires = DateTime.UtcNow.AddMinutes(5)
             };
-            return Results.Redirect($"{q["redirect_uri"]}?code={Uri.EscapeDataString(code)}&state={Uri.EscapeDataString(q["state"].ToString())}");
+            return Results.Redirect($"{q["redirect_uri"]}?code={Uri.EscapeDataString(code)}&state={state}");
         }
 
         /// <summary>

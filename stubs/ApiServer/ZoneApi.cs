@@ -19,16 +19,14 @@ namespace ApiServer
         public static void Map(WebApplication app)
         {
             var api = app.MapGroup("/api").RequireAuthorization();
-            api.MapGet("/DirectZones/GetZonesAndAppliancesForSiteId", (ClaimsPrincipal p, Guid siteId) =>
-                State.Zones.Where(z => z.SiteId == State.SiteOf(siteId, p.Uid()).Id).Select(State.ViewZone).ToList());
+            api.MapGet("/DirectZones/GetZonesAndAppliancesForSiteId", (ClaimsPrincipal p, Guid siteId) => ZonesOf(siteId, p).Select(State.ViewZone).ToList());
             api.MapPost("/DirectZones/GetZone", (ClaimsPrincipal p, ZoneRequest r) => State.ViewZone(State.ZoneOf(r.SiteId, r.ZoneId, p.Uid())));
             api.MapPost("/DirectZones/CreateNewZone", CreateZone);
             api.MapPost("/DirectZones/UpdateZone", UpdateZone);
             api.MapPost("/DirectSite/DeleteZone", DeleteZone);
             api.MapPost("/DirectZones/UpdateZoneForAppliances", MoveAppliances);
             api.MapPost("/DirectZones/UpdateScheduleForZones", SetSchedule);
-            api.MapPost("/DirectSite/UpdateSiteMode", (ClaimsPrincipal p, ZoneRequest r) =>
-                Command(r.SiteId, State.Zones.Where(z => z.SiteId == State.SiteOf(r.SiteId, p.Uid()).Id).ToList(), s => SetMode(s, r)));
+            api.MapPost("/DirectSite/UpdateSiteMode", (ClaimsPrincipal p, ZoneRequest r) => Command(r.SiteId, ZonesOf(r.SiteId, p), s => SetMode(s, r)));
             api.MapPost("/DirectZones/UpdateZoneMode", (ClaimsPrincipal p, ZoneRequest r) => Command(r, p, s => SetMode(s, r)));
             api.MapPost("/DirectZones/UpdateZoneComfortTemperature", (ClaimsPrincipal p, ZoneRequest r) => Command(r, p, s => s.ComfortTemp = Temperature(r)));
             api.MapPost("/DirectZones/UpdateZoneEcoTemperature", (ClaimsPrincipal p, ZoneRequest r) => Command(r, p, s => s.EcoTemp = Temperature(r)));
@@ -43,6 +41,15 @@ namespace ApiServer
         #endregion
 
         #region Zones
+
+        /// <summary>
+        /// The zones of a site the caller is a member of.
+        /// </summary>
+        private static List<DirectZone> ZonesOf(Guid siteId, ClaimsPrincipal p)
+        {
+            var site = State.SiteOf(siteId, p.Uid());
+            return State.Zones.Where(z => z.SiteId == site.Id).ToList();
+        }
 
         /// <summary>
         /// A new zone (Comfort 21, Eco 16, following 24 h Comfort); a site has one zone per predefined zone, so
