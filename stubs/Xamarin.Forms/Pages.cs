@@ -25,9 +25,9 @@ namespace Xamarin.Forms
         #region Lifecycle
 
         /// <summary>
-        /// The page became visible (the platform's call); containers pass it on to their current page.
+        /// The page became visible (the platform's call); a container passes it on to its visible child.
         /// </summary>
-        public virtual void SendAppearing()
+        public void SendAppearing()
         {
             if (_appeared)
             {
@@ -36,20 +36,37 @@ namespace Xamarin.Forms
             _appeared = true;
             OnAppearing();
             Appearing?.Invoke(this, EventArgs.Empty);
+            VisibleChild?.SendAppearing();
         }
 
-        public virtual void SendDisappearing()
+        public void SendDisappearing()
         {
             if (!_appeared)
             {
                 return;
             }
+            VisibleChild?.SendDisappearing();
             _appeared = false;
             OnDisappearing();
             Disappearing?.Invoke(this, EventArgs.Empty);
         }
 
-        internal bool HasAppeared => _appeared;
+        /// <summary>
+        /// The child page a container shows (NavigationPage's top, MultiPage's current one).
+        /// </summary>
+        internal virtual Page VisibleChild => null;
+
+        /// <summary>
+        /// A container's visible child changed: while the container is shown, one disappears and the other appears.
+        /// </summary>
+        internal void SwitchVisible(Page from, Page to)
+        {
+            if (_appeared)
+            {
+                from?.SendDisappearing();
+                to?.SendAppearing();
+            }
+        }
 
         protected virtual void OnAppearing()
         {
@@ -125,11 +142,7 @@ namespace Xamarin.Forms
         {
             var previous = CurrentPage;
             Push(page);
-            if (HasAppeared)
-            {
-                previous?.SendDisappearing();
-                page.SendAppearing();
-            }
+            SwitchVisible(previous, page);
             return Task.CompletedTask;
         }
 
@@ -141,11 +154,7 @@ namespace Xamarin.Forms
             }
             var page = CurrentPage;
             Remove(page);
-            if (HasAppeared)
-            {
-                page.SendDisappearing();
-                CurrentPage.SendAppearing();
-            }
+            SwitchVisible(page, CurrentPage);
             return Task.FromResult(page);
         }
 
@@ -156,10 +165,9 @@ namespace Xamarin.Forms
             {
                 Remove(page);
             }
-            if (HasAppeared && top != CurrentPage)
+            if (top != CurrentPage)
             {
-                top.SendDisappearing();
-                CurrentPage.SendAppearing();
+                SwitchVisible(top, CurrentPage);
             }
             return Task.CompletedTask;
         }
@@ -198,17 +206,7 @@ namespace Xamarin.Forms
 
         #endregion
 
-        public override void SendAppearing()
-        {
-            base.SendAppearing();
-            CurrentPage?.SendAppearing();
-        }
-
-        public override void SendDisappearing()
-        {
-            CurrentPage?.SendDisappearing();
-            base.SendDisappearing();
-        }
+        internal override Page VisibleChild => CurrentPage;
 
         protected override bool OnBackButtonPressed()
         {
@@ -265,11 +263,7 @@ namespace Xamarin.Forms
                 }
                 var previous = _currentPage;
                 _currentPage = value;
-                if (HasAppeared)
-                {
-                    previous?.SendDisappearing();
-                    value?.SendAppearing();
-                }
+                SwitchVisible(previous, value);
                 OnPropertyChanged();
                 OnCurrentPageChanged();
             }
@@ -277,17 +271,7 @@ namespace Xamarin.Forms
 
         protected virtual void OnCurrentPageChanged() => CurrentPageChanged?.Invoke(this, EventArgs.Empty);
 
-        public override void SendAppearing()
-        {
-            base.SendAppearing();
-            CurrentPage?.SendAppearing();
-        }
-
-        public override void SendDisappearing()
-        {
-            CurrentPage?.SendDisappearing();
-            base.SendDisappearing();
-        }
+        internal override Page VisibleChild => CurrentPage;
 
         protected override bool OnBackButtonPressed() => CurrentPage?.SendBackButtonPressed() == true || base.OnBackButtonPressed();
     }

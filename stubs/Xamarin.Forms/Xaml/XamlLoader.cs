@@ -60,6 +60,7 @@ namespace Xamarin.Forms.Xaml
         private static readonly XNamespace Toolkit = "http://xamarin.com/schemas/2020/toolkit";
         private static readonly XNamespace Compatibility = "http://schemas.openxmlformats.org/markup-compatibility/2006";
         private static readonly object Skip = new object();
+        private static readonly Dictionary<string, Type> Types = new Dictionary<string, Type>();
 
         private readonly object _root;
         private readonly Assembly _assembly;
@@ -525,7 +526,15 @@ namespace Xamarin.Forms.Xaml
                 return null;
             }
             var fullName = clrNamespace + "." + name.LocalName;
-            return FindLoaded(fullName) ?? (LoadReferences(_assembly, new HashSet<string>()) ? FindLoaded(fullName) : null);
+            lock (Types)
+            {
+                if (!Types.TryGetValue(fullName, out var type))
+                {
+                    type = FindLoaded(fullName) ?? (LoadReferences(_assembly, new HashSet<string>()) ? FindLoaded(fullName) : null);
+                    Types[fullName] = type;
+                }
+                return type;
+            }
         }
 
         private static Type FindLoaded(string fullName) =>
