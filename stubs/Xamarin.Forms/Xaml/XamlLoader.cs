@@ -118,9 +118,27 @@ namespace Xamarin.Forms.Xaml
                 return value == null ? Skip : ValueConverter.FromString(value, XType((string)element.Attribute(X + "TypeArguments")));
             }
             var type = ResolveType(element.Name, element);
-            var instance = Activator.CreateInstance(type);
+            var instance = type.GetConstructor(Type.EmptyTypes) != null ? Activator.CreateInstance(type) : Construct(type, element);
             Fill(instance, element);
             return instance;
+        }
+
+        /// <summary>
+        /// A type without a parameterless constructor (Style): its constructor's parameters come from the attributes of
+        /// the same name (TargetType="Label" names a type as an element would).
+        /// </summary>
+        private object Construct(Type type, XElement element)
+        {
+            var constructor = type.GetConstructors().First();
+            return constructor.Invoke(constructor.GetParameters().Select(p =>
+            {
+                var text = (string)element.Attributes().FirstOrDefault(a => a.Name.LocalName.Equals(p.Name, StringComparison.OrdinalIgnoreCase))
+                    ?? throw Error(element, $"{type.Name} needs {p.Name}");
+                var colon = text.IndexOf(':');
+                return p.ParameterType == typeof(Type)
+                    ? ResolveType((colon < 0 ? element.GetDefaultNamespace() : element.GetNamespaceOfPrefix(text.Substring(0, colon))) + text.Substring(colon + 1), element)
+                    : ValueConverter.FromString(text, p.ParameterType);
+            }).ToArray());
         }
 
         /// <summary>
@@ -247,7 +265,8 @@ namespace Xamarin.Forms.Xaml
                     return;
                 }
             }
-            var type = BindableProperty(owner, local)?.ReturnType ?? FindProperty(owner, local)?.PropertyType;
+            var property = BindableProperty(owner, local) == null ? FindProperty(owner, local) : null;
+            var type = BindableProperty(owner, local)?.ReturnType ?? (property != null && property.CanWrite ? property.PropertyType : null);
             if (type == null)
             {
                 return;
