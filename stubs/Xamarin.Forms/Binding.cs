@@ -7,6 +7,7 @@ using System.ComponentModel;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
+using Xamarin.Forms.Internals;
 
 namespace Xamarin.Forms
 {
@@ -338,9 +339,28 @@ namespace Xamarin.Forms
             if (string.IsNullOrEmpty(changed) || changed == name
                 || (name == null && (changed == "Item" || changed == "Item[]" || changed == $"Item[{key}]" || changed == key)))
             {
-                Attach(_source);
-                _changed();
+                if (MainThreadQueue.IsInvokeRequired)
+                {
+                    MainThreadQueue.Post(Refresh);
+                }
+                else
+                {
+                    Refresh();
+                }
             }
+        }
+
+        /// <summary>
+        /// A step changed: walk the path again and tell the binding (on the main thread, as the views live there).
+        /// </summary>
+        private void Refresh()
+        {
+            if (_source == null)
+            {
+                return;
+            }
+            Attach(_source);
+            _changed();
         }
 
         public bool TryGetValue(out object value)

@@ -50,6 +50,11 @@ namespace Xamarin.Forms.Internals
 
         public static bool IsMainThread => Thread.CurrentThread.ManagedThreadId == _mainThreadId;
 
+        /// <summary>
+        /// True on another thread once a main thread exists: work for the views must then be posted to it.
+        /// </summary>
+        internal static bool IsInvokeRequired => _mainThreadId != -1 && !IsMainThread;
+
         public static void Attach()
         {
             _mainThreadId = Thread.CurrentThread.ManagedThreadId;
