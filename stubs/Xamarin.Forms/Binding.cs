@@ -339,14 +339,7 @@ namespace Xamarin.Forms
             if (string.IsNullOrEmpty(changed) || changed == name
                 || (name == null && (changed == "Item" || changed == "Item[]" || changed == $"Item[{key}]" || changed == key)))
             {
-                if (MainThreadQueue.IsInvokeRequired)
-                {
-                    MainThreadQueue.Post(Refresh);
-                }
-                else
-                {
-                    Refresh();
-                }
+                MainThreadQueue.RunOrPost(Refresh);
             }
         }
 

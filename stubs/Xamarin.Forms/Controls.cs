@@ -5,6 +5,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Linq;
+using Xamarin.Forms.Internals;
 
 namespace Xamarin.Forms
 {
@@ -506,7 +507,7 @@ namespace Xamarin.Forms
             }
         }
 
-        private void OnCollectionChanged(object sender, NotifyCollectionChangedEventArgs e) => OnItemsChanged();
+        private void OnCollectionChanged(object sender, NotifyCollectionChangedEventArgs e) => MainThreadQueue.RunOrPost(OnItemsChanged);
 
         private void AddRow(DataTemplate template, object group, object item, object context)
         {

@@ -51,9 +51,19 @@ namespace Xamarin.Forms.Internals
         public static bool IsMainThread => Thread.CurrentThread.ManagedThreadId == _mainThreadId;
 
         /// <summary>
-        /// True on another thread once a main thread exists: work for the views must then be posted to it.
+        /// Runs work for the views at once, or posts it when called on another thread once a main thread exists.
         /// </summary>
-        internal static bool IsInvokeRequired => _mainThreadId != -1 && !IsMainThread;
+        internal static void RunOrPost(Action action)
+        {
+            if (_mainThreadId != -1 && !IsMainThread)
+            {
+                Post(action);
+            }
+            else
+            {
+                action();
+            }
+        }
 
         public static void Attach()
         {
