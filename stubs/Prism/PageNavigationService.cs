@@ -20,6 +20,8 @@ namespace Prism.Navigation
     /// </summary>
     internal class PageNavigationService : INavigationService
     {
+        private static int _navigating;
+
         private readonly UnityContainerExtension _container;
 
         public PageNavigationService(UnityContainerExtension container)
@@ -63,7 +65,7 @@ namespace Prism.Navigation
         {
             var history = PageUtilities.History();
             var index = CurrentIndex(history);
-            var pages = index < 0 ? history.Concat(new[] { Page }) : history.Take(index + 1);
+            var pages = index < 0 && Page != null ? history.Concat(new[] { Page }) : history.Take(index + 1);
             return string.Concat(pages.Select(p => (p.Parent is NavigationPage n && n.RootPage == p ? "/" + n.GetType().Name : string.Empty)
                 + "/" + p.GetType().Name + (p is TabbedPage t && t.CurrentPage != null ? "?selectedTab=" + t.CurrentPage.GetType().Name : string.Empty)));
         }
@@ -74,6 +76,7 @@ namespace Prism.Navigation
 
         private static async Task<INavigationResult> Run(Func<Task> navigation)
         {
+            _navigating++;
             try
             {
                 await navigation();
@@ -82,6 +85,31 @@ namespace Prism.Navigation
             catch (Exception ex)
             {
                 return new NavigationResult { Exception = ex };
+            }
+            finally
+            {
+                _navigating--;
+            }
+        }
+
+        /// <summary>
+        /// A page that leaves the screen outside navigation (the system back button popped it) is navigated from
+        /// and destroyed, and the page now on top is navigated to.
+        /// </summary>
+        private static void OnDisappearing(object sender, EventArgs e)
+        {
+            var page = (Page)sender;
+            var history = PageUtilities.History();
+            if (_navigating > 0 || history.Contains(page))
+            {
+                return;
+            }
+            page.Disappearing -= OnDisappearing;
+            PageUtilities.InvokeCurrent<INavigatedAware>(page, a => a.OnNavigatedFrom(new NavigationParameters()));
+            PageUtilities.Destroy(page);
+            if (history.Count > 0)
+            {
+                PageUtilities.InvokeCurrent<INavigatedAware>(history[history.Count - 1], a => a.OnNavigatedTo(new NavigationParameters()));
             }
         }
 
@@ -202,7 +230,8 @@ namespace Prism.Navigation
 
         /// <summary>
         /// Creates the page registered under the segment's name, with its view model (and those of its tabs),
-        /// selects its tab and initializes it; its parameters are the segment's query, then the given ones.
+        /// selects its tab, initializes them and then marks the selected tab active; its parameters are the
+        /// segment's query, then the given ones.
         /// </summary>
         private (Page Page, NavigationParameters Parameters) CreatePage(string segment, INavigationParameters parameters)
         {
@@ -217,6 +246,7 @@ namespace Prism.Navigation
                 throw new KeyNotFoundException($"No page is registered for navigation under the name '{parts[0]}'.");
             }
             var page = (Page)_container.Resolve(typeof(object), parts[0]);
+            page.Disappearing += OnDisappearing;
             ViewModelLocator.Autowire(page);
             var all = new List<Page> { page };
             if (page is TabbedPage tabs)
@@ -225,9 +255,12 @@ namespace Prism.Navigation
                 tabs.Children.ToList().ForEach(ViewModelLocator.Autowire);
                 var selected = segmentParameters.GetValue<string>("selectedTab");
                 tabs.CurrentPage = tabs.Children.FirstOrDefault(c => c.GetType().Name == selected) ?? tabs.CurrentPage;
-                TrackActiveTab(tabs);
             }
             all.ForEach(p => PageUtilities.Invoke<IInitialize>(p, i => i.Initialize(segmentParameters)));
+            if (page is TabbedPage tabbed)
+            {
+                TrackActiveTab(tabbed);
+            }
             return (page, segmentParameters);
         }
 
