@@ -54,7 +54,7 @@ namespace Prism.Navigation
         {
             var history = PageUtilities.History();
             var index = CurrentIndex(history);
-            var navigation = NavigationPageOf(history.Take(index + 1).Last(p => !(p is PopupPage)));
+            var navigation = NavigationPageOf(history.Take(index + 1).Last(p => !PageUtilities.IsPopup(p)));
             return GoBack(index, index - history.IndexOf(navigation.RootPage), parameters);
         });
 
@@ -119,6 +119,11 @@ namespace Prism.Navigation
             var back = segments.TakeWhile(s => s == "..").Count();
             var history = PageUtilities.History();
             var index = CurrentIndex(history);
+            var absolute = uri.StartsWith("/", StringComparison.Ordinal) || history.Count == 0;
+            if (!absolute && (index < 0 || index < back - 1))
+            {
+                throw new InvalidOperationException($"Cannot navigate to {uri} from {Page?.GetType().Name}.");
+            }
             var pages = segments.Skip(back).Select(s => CreatePage(s, parameters)).ToList();
             if (pages.Count == 0)
             {
@@ -127,20 +132,16 @@ namespace Prism.Navigation
             }
             var from = history.LastOrDefault();
             var removed = new List<Page>();
-            if (uri.StartsWith("/", StringComparison.Ordinal) || history.Count == 0)
+            if (absolute)
             {
-                removed.AddRange(history.Where(p => !(p is PopupPage)).Reverse());
+                removed.AddRange(history.Where(p => !PageUtilities.IsPopup(p)).Reverse());
                 Application.Current.MainPage = pages[0].Page;
                 await Push(pages.Skip(1).Select(p => p.Page), pages[0].Page as NavigationPage);
             }
             else
             {
-                if (index < 0 || index < back - 1)
-                {
-                    throw new InvalidOperationException($"Cannot navigate to {uri} from {Page?.GetType().Name}.");
-                }
                 removed.AddRange(history.GetRange(index - back + 1, back).AsEnumerable().Reverse());
-                await Push(pages.Select(p => p.Page), NavigationPageOf(history.Take(index + 1).LastOrDefault(p => !(p is PopupPage))));
+                await Push(pages.Select(p => p.Page), NavigationPageOf(history.Take(index + 1).LastOrDefault(p => !PageUtilities.IsPopup(p))));
                 foreach (var page in removed)
                 {
                     await Remove(page);
@@ -206,9 +207,9 @@ namespace Prism.Navigation
         /// </summary>
         private static async Task Remove(Page page)
         {
-            if (page is PopupPage popup && PopupNavigation.Instance.PopupStack.Contains(popup))
+            if (PageUtilities.IsPopup(page))
             {
-                await PopupNavigation.Instance.RemovePageAsync(popup);
+                await PopupNavigation.Instance.RemovePageAsync((PopupPage)page);
             }
             else if (page.Parent is NavigationPage navigation && navigation.Navigation.NavigationStack.Count > 1)
             {

@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Prism.Navigation;
+using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 
@@ -29,6 +30,11 @@ namespace Prism.Common
             history.AddRange(PopupNavigation.Instance.PopupStack);
             return history;
         }
+
+        /// <summary>
+        /// Whether the page is on Rg.Plugins.Popup's popup stack.
+        /// </summary>
+        public static bool IsPopup(Page page) => page is PopupPage popup && PopupNavigation.Instance.PopupStack.Contains(popup);
 
         /// <summary>
         /// Calls action on the page and on its own view model, when they implement T.
