@@ -1,3 +1,6 @@
+using System;
+using Newtonsoft.Json;
+using QuaraRia.Common.Constants;
 using QuaraRia.Model;
 using Xunit;
 
@@ -58,6 +61,27 @@ namespace QuaraRia.Tests
         {
             Assert.True(new DirectSite { RoleName = "Secondary", PrimaryUserEmail = "owner@example.com" }.IsPrimaryEmailDisplayed);
             Assert.False(new DirectSite { RoleName = "Primary", PrimaryUserEmail = "owner@example.com" }.IsPrimaryEmailDisplayed);
+        }
+
+        #endregion
+
+        #region Notifications
+
+        [Fact]
+        public void NotificationKindFollowsItsTypeAndSubtype()
+        {
+            Assert.Equal(NotificationType.SiteInvitation, new Notification { NType = "UserInvitation", NSubtype = "SiteAccessInvitation" }.NotificationType);
+            Assert.Equal(NotificationType.HubInvitation, new Notification { NType = "UserInvitation", NSubtype = "HubAccessInvitation" }.NotificationType);
+            Assert.Equal(NotificationType.UserInvitationResponse, new Notification { NType = "UserInvitationResponse" }.NotificationType);
+            Assert.Equal(NotificationType.General, new Notification { NType = "ForgetMe" }.NotificationType);
+        }
+
+        [Fact]
+        public void NotificationWithoutSiteIsReadWithEmptySiteId()
+        {
+            var notification = JsonConvert.DeserializeObject<Notification>("{\"Id\":\"n1\",\"SiteId\":null}");
+
+            Assert.Equal(Guid.Empty, notification.SiteId);
         }
 
         #endregion

@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using QuaraRia.Model;
+
 namespace QuaraRia.Common.Constants
 {
     /// <summary>MessagingCenter message: the number of unread notifications changed.</summary>
@@ -16,6 +19,12 @@ namespace QuaraRia.Common.Constants
     public class ShowHideEnvironmentMessage
     {
         public bool ShowEnvironmentOverlay { get; set; }
+    }
+
+    /// <summary>MessagingCenter message: the Wi-Fi networks a scan found.</summary>
+    public class WifiNetworksMessage
+    {
+        public List<WifiInformation> WifiNetworks { get; set; }
     }
 
     /// <summary>MessagingCenter message: a push notification arrived.</summary>
