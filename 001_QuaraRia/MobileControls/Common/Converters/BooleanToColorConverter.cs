@@ -1,5 +1,3 @@
-using System;
-using System.Globalization;
 using Xamarin.Forms;
 
 namespace MobileControls.Common.Converters
@@ -7,20 +5,14 @@ namespace MobileControls.Common.Converters
     /// <summary>
     /// A flag to one of two colours.
     /// </summary>
-    public class BooleanToColorConverter : IValueConverter
+    public class BooleanToColorConverter : BooleanToValueConverter<Color>
     {
         public Color TrueColor { get; set; }
 
         public Color FalseColor { get; set; }
 
-        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
-        {
-            return value is bool flag && flag ? TrueColor : FalseColor;
-        }
+        protected override Color TrueValue => TrueColor;
 
-        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
-        {
-            throw new NotSupportedException();
-        }
+        protected override Color FalseValue => FalseColor;
     }
 }
