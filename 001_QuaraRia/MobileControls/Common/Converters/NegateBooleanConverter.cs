@@ -5,7 +5,7 @@ using Xamarin.Forms;
 namespace MobileControls.Common.Converters
 {
     /// <summary>
-    /// true ⇄ false, both ways (no value counts as false).
+    /// A flag to its opposite, both ways (no value counts as false).
     /// </summary>
     public class NegateBooleanConverter : IValueConverter
     {
