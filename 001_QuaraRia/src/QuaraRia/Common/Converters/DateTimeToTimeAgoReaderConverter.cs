@@ -49,6 +49,6 @@ namespace QuaraRia.Common.Converters
             throw new NotImplementedException();
         }
 
-        private static string Ago(int count, string one, string many) => $"{count} {(count == 1 ? one : many)} {ScreenReaderLanguageResources.Ago}";
+        private static string Ago(int count, string one, string many) => $"{count} {(count == 1 ? one : many).Trim()} {ScreenReaderLanguageResources.Ago}";
     }
 }

@@ -31,13 +31,4 @@ namespace QuaraRia.Common.Utils
             return Resources.GetString(Text, culture) ?? Text;
         }
     }
-
-    /// <summary>
-    /// XAML extension <c>{helpers:TranslateScreenReader Key}</c>: the screen reader's text of the key
-    /// (ScreenReaderLanguageResources) in the phone's language, or the key itself when there is no such text.
-    /// </summary>
-    public class TranslateScreenReaderExtension : TranslateExtension
-    {
-        protected override ResourceManager Resources => ScreenReaderLanguageResources.ResourceManager;
-    }
 }
