@@ -19,10 +19,17 @@ namespace QuaraRia.Common.Converters
             }
             var time = utc.ToLocalTime();
             var age = DateTime.Now - time;
-            if (age.TotalMinutes < 1)
-            {
-                return LanguageResources.JustNow;
-            }
+            return age.TotalMinutes < 1 ? LanguageResources.JustNow : Text(time, age, culture);
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotImplementedException();
+        }
+
+        /// <summary>The text of a (local) time at least a minute old.</summary>
+        protected virtual string Text(DateTime time, TimeSpan age, CultureInfo culture)
+        {
             if (age.TotalHours < 1)
             {
                 return $"{(int)age.TotalMinutes} {LanguageResources.Mins}";
@@ -32,11 +39,6 @@ namespace QuaraRia.Common.Converters
                 return time.ToString("t", culture);
             }
             return time.Date == DateTime.Today.AddDays(-1) ? LanguageResources.Yesterday : time.ToString("d", culture);
-        }
-
-        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
-        {
-            throw new NotImplementedException();
         }
     }
 }
