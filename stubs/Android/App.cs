@@ -32,6 +32,8 @@ namespace Android.App
 
         public Intent Intent { get; internal set; }
 
+        public Android.Views.Window Window { get; } = new Android.Views.Window();
+
         #region Lifecycle
 
         protected virtual void OnCreate(Bundle savedInstanceState)

@@ -16,6 +16,7 @@ namespace Android.Content
     {
         public const string WifiService = "wifi";
         public const string NotificationService = "notification";
+        public const string LocationService = "location";
 
         protected Context()
         {
@@ -29,6 +30,19 @@ namespace Android.Content
         public Resources Resources
         {
             get { return Resources.System; }
+        }
+
+        /// <summary>
+        /// The app's package name (the manifest's package).
+        /// </summary>
+        public string PackageName
+        {
+            get { return Phone.PackageName; }
+        }
+
+        public PackageManager PackageManager
+        {
+            get { return Phone.PackageManager; }
         }
 
         public Java.Lang.Object GetSystemService(string name)
@@ -65,13 +79,21 @@ namespace Android.Content
     }
 
     /// <summary>
-    /// A message to start an activity (explicit: by type) or to broadcast (by action), with extras.
+    /// A message to start an activity (explicit: by type; implicit: by action and data) or to broadcast (by action), with extras.
     /// </summary>
     public class Intent : Java.Lang.Object
     {
+        public const string ActionView = "android.intent.action.VIEW";
+
         public Intent(string action)
         {
             Action = action;
+        }
+
+        public Intent(string action, Android.Net.Uri uri)
+        {
+            Action = action;
+            Data = uri;
         }
 
         public Intent(Context packageContext, Type type)
@@ -80,6 +102,8 @@ namespace Android.Content
         }
 
         public string Action { get; }
+
+        public Android.Net.Uri Data { get; }
 
         /// <summary>
         /// The activity type an explicit intent names.

@@ -13,6 +13,7 @@ using System.Xml.Linq;
 using Android.App;
 using Android.Content;
 using Android.Content.PM;
+using Android.Locations;
 using Android.Net.Wifi;
 using Android.Runtime;
 using Android.Views.Accessibility;
@@ -78,6 +79,7 @@ namespace AndroidSim
             Services.Clear();
             Services[Context.WifiService] = new WifiManager();
             Services[Context.NotificationService] = new NotificationManager();
+            Services[Context.LocationService] = new LocationManager();
             Services["accessibility"] = new AccessibilityManager();
             _mainThreadId = Thread.CurrentThread.ManagedThreadId;
             _main = SynchronizationContext.Current;
@@ -161,6 +163,13 @@ namespace AndroidSim
 
         #region For the Android stand-in
 
+        internal static string PackageName
+        {
+            get { return (string)_manifest.Attribute("package"); }
+        }
+
+        internal static PackageManager PackageManager { get; } = new PackageManager();
+
         internal static bool OnMainThread
         {
             get { return Thread.CurrentThread.ManagedThreadId == _mainThreadId; }
@@ -184,7 +193,7 @@ namespace AndroidSim
         {
             if (intent.Component == null)
             {
-                Show("android", "opens " + intent.Action);
+                Show("android", "opens " + intent.Action + (intent.Data == null ? string.Empty : " " + intent.Data));
                 return;
             }
             Post(() => Deliver(intent));

@@ -67,6 +67,9 @@ namespace Android
         public static class Permission
         {
             public const string PostNotifications = "android.permission.POST_NOTIFICATIONS";
+            public const string AccessFineLocation = "android.permission.ACCESS_FINE_LOCATION";
+            public const string BluetoothScan = "android.permission.BLUETOOTH_SCAN";
+            public const string BluetoothConnect = "android.permission.BLUETOOTH_CONNECT";
         }
     }
 }
@@ -83,6 +86,7 @@ namespace Android.OS
 
     public enum BuildVersionCodes
     {
+        M = 23,
         O = 26,
         S = 31,
         Tiramisu = 33
@@ -133,5 +137,7 @@ namespace Android.Provider
     public static class Settings
     {
         public const string ActionWifiSettings = "android.settings.WIFI_SETTINGS";
+        public const string ActionLocationSourceSettings = "android.settings.LOCATION_SOURCE_SETTINGS";
+        public const string ActionApplicationDetailsSettings = "android.settings.APPLICATION_DETAILS_SETTINGS";
     }
 }
