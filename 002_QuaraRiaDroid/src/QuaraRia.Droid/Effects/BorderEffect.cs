@@ -5,6 +5,9 @@ using Android.Graphics.Drawables;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ResolutionGroupName("QuaraRia")]
+[assembly: ExportEffect(typeof(QuaraRia.Droid.Effects.BorderEffect), nameof(QuaraRia.Droid.Effects.BorderEffect))]
+
 namespace QuaraRia.Droid.Effects
 {
     public class BorderEffect : PlatformEffect

@@ -33,6 +33,8 @@ using Android.Graphics;
 using Android.Util;
 using Xamarin.Forms.Platform.Android.AppCompat;
 
+[assembly: ExportRenderer(typeof(BottomTabbedPage), typeof(QuaraRia.Droid.Renderers.BottomNavTabPageRenderer))]
+
 namespace QuaraRia.Droid.Renderers
 {
     public class BottomNavTabPageRenderer : Xamarin.Forms.Platform.Android.AppCompat.TabbedPageRenderer

@@ -11,6 +11,9 @@ using QuaraRia.Controls;
 using MobileControls.Controls;
 using MobileControls.Common.Utils;
 
+[assembly: ExportRenderer(typeof(StaticLabel), typeof(QuaraRia.Droid.Renderers.CustomLabelRenderer))]
+[assembly: ExportRenderer(typeof(LabelWithBindableAttributes), typeof(QuaraRia.Droid.Renderers.CustomLabelRenderer))]
+
 namespace QuaraRia.Droid.Renderers
 {
     public class CustomLabelRenderer : LabelRenderer

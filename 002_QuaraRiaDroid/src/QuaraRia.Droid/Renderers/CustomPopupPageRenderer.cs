@@ -5,6 +5,8 @@ using Android.Views;
 
 using Rg.Plugins.Popup.Droid.Renderers;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(QuaraRia.Controls.CustomPopupPage), typeof(QuaraRia.Droid.Renderers.CustomPopupPageRenderer))]
+
 namespace QuaraRia.Droid.Renderers
 {
     public class CustomPopupPageRenderer : PopupPageRenderer

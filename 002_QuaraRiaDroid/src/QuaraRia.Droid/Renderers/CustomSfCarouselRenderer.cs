@@ -22,6 +22,8 @@ using Android.Views;
 using MobileControls.Controls;
 using QuaraRia.Controls;
 
+[assembly: ExportRenderer(typeof(CustomSfCarousel), typeof(QuaraRia.Droid.Renderers.CustomSfCarouselRenderer))]
+
 namespace QuaraRia.Droid.Renderers
 {
     public class CustomSfCarouselRenderer : SfCarouselRenderer

@@ -22,6 +22,7 @@ using FFImageLoading.Config;
 using FFImageLoading;
 using QuaraRia.Common.Constants;
 using MobileControls.Common.Utils;
+using Logger = MobileControls.Common.Utils.Logger;
 
 namespace QuaraRia.Droid
 {
@@ -129,22 +130,11 @@ namespace QuaraRia.Droid
 
             InitalizeExternalComponents();
 
-            // to handle firebase notification when app is closed or in background
+            // to handle firebase notification when app is closed or in background (App.OnStart opens the notifications
+            // and reads their unread count; nothing listens for "NotificationRecieved" before App exists)
             if (Intent.Extras != null)
             {
                 App.OpenNotificationPage = true;
-                try
-                {
-                    string returnType = Intent.GetStringExtra("type");
-                    if (!string.IsNullOrWhiteSpace(returnType))
-                    {
-                        MessagingCenter.Send(new NotificationReceivedMessage(), "NotificationRecieved");
-                    }
-                }
-                catch (System.Exception ex)
-                {
-                    Logger.LogException(ex, nameof(OnCreate), typeof(MainActivity).ToString(), "");
-                }
             }
 
             LoadApplication(new App(new AndroidPlatformInitializer()));
@@ -250,7 +240,7 @@ namespace QuaraRia.Droid
             var ignore = typeof(CachedImageView);
             ignore = typeof(TransformationBase);
 
-            var config = new Configuration
+            var config = new FFImageLoading.Config.Configuration
             {
                 VerboseLogging = true,
                 VerbosePerformanceLogging = true,
@@ -262,6 +252,10 @@ namespace QuaraRia.Droid
         }
     }
 
+    /// <summary>
+    /// Registers nothing: the head's platform services reach the app through DependencyService (the
+    /// [assembly: Dependency] attributes in DependancyObjects), where the app asks for them.
+    /// </summary>
     public class AndroidPlatformInitializer : IPlatformInitializer
     {
         public void RegisterTypes(Prism.Ioc.IContainerRegistry containerRegistry)

@@ -10,6 +10,8 @@ using Android.Views.Accessibility;
 using Android.Runtime;
 using Android.AccessibilityServices;
 
+[assembly: Xamarin.Forms.Dependency(typeof(QuaraRia.Droid.DependancyObjects.AccessibilityExtension))]
+
 namespace QuaraRia.Droid.DependancyObjects
 {
     public class AccessibilityExtension : IAccessibilityExtensions

@@ -8,6 +8,8 @@ using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 
+[assembly: Dependency(typeof(QuaraRia.Droid.DependancyObjects.WifiNetworkReceiver))]
+
 namespace QuaraRia.Droid.DependancyObjects
 {
     public class WifiNetworkReceiver : IWifiNetworkReceiver

@@ -1,0 +1,352 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Rg.Plugins.Popup.Services;
+using Syncfusion.SfPicker.XForms;
+using Syncfusion.SfPullToRefresh.XForms;
+using Syncfusion.XForms.Buttons;
+using Xamarin.Forms;
+
+namespace QuaraRia.Example
+{
+    /// <summary>
+    /// The phone's screen as text, and the user's touches on it. The visible page is the top of the popup stack, else
+    /// of the modal stack, else the main page; navigation pages show their top page and tabbed pages their current
+    /// tab. Elements are named by their AutomationId (else x:Name), or found by the text they show.
+    /// </summary>
+    internal static class Screen
+    {
+        #region Showing
+
+        /// <summary>
+        /// The page on top, before looking into navigation and tabbed pages.
+        /// </summary>
+        public static Page Visible(Application app)
+        {
+            return (Page)PopupNavigation.Instance.PopupStack.LastOrDefault() ?? app.MainPage?.Navigation.ModalStack.LastOrDefault() ?? app.MainPage;
+        }
+
+        /// <summary>
+        /// The page's lines: "page: Type" (or "popup: Type"), its tabs and title, then one line per visible element
+        /// that shows text or takes a touch, in the order of the element tree.
+        /// </summary>
+        public static string Show(Page top)
+        {
+            var lines = new List<string>();
+            var page = Inner(top, lines);
+            lines.Insert(0, (top is Rg.Plugins.Popup.Pages.PopupPage ? "popup: " : "page: ") + (page == null ? "(none)" : page.GetType().Name));
+            if (!string.IsNullOrEmpty(page?.Title))
+            {
+                lines.Add("title: " + page.Title);
+            }
+            if (page?.IsVisible == true)
+            {
+                Describe(page, lines);
+            }
+            return string.Join(Environment.NewLine, lines) + Environment.NewLine;
+        }
+
+        /// <summary>
+        /// Adds the lines of the visible elements below the given one; a button, check box, picker or list row is one
+        /// line with the texts it holds.
+        /// </summary>
+        private static void Describe(Element parent, List<string> lines)
+        {
+            foreach (var child in ((IElementController)parent).LogicalChildren.ToList())
+            {
+                if (child is VisualElement visual && !visual.IsVisible)
+                {
+                    continue;
+                }
+                var line = Describe(child);
+                if (line != null)
+                {
+                    lines.Add(line);
+                }
+                if (!(child is SfButton || child is SfPicker || child is Cell))
+                {
+                    Describe(child, lines);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The page shown inside navigation and tabbed pages; each tabbed page adds a "tabs:" line, the current tab
+        /// in brackets.
+        /// </summary>
+        private static Page Inner(Page page, List<string> lines)
+        {
+            while (true)
+            {
+                if (page is NavigationPage navigation)
+                {
+                    page = navigation.CurrentPage;
+                }
+                else if (page is MultiPage<Page> tabs)
+                {
+                    lines.Add("tabs: " + string.Join(" | ", tabs.Children.Select(t => t == tabs.CurrentPage ? "[" + TabTitle(t) + "]" : TabTitle(t))));
+                    page = tabs.CurrentPage;
+                }
+                else
+                {
+                    return page;
+                }
+            }
+        }
+
+        private static string TabTitle(Page tab)
+        {
+            return tab.Title ?? (tab as NavigationPage)?.RootPage?.Title ?? tab.GetType().Name;
+        }
+
+        /// <summary>
+        /// The element's line, or null when it shows nothing.
+        /// </summary>
+        private static string Describe(Element element)
+        {
+            switch (element)
+            {
+                case Label label:
+                    return Line("label", label, Text(label));
+                case InputView input:
+                    var shown = input is Entry entry && entry.IsPassword ? new string('*', (input.Text ?? string.Empty).Length) : input.Text;
+                    return Line("entry", input, (string.IsNullOrEmpty(shown) ? string.Empty : "\"" + shown + "\" ") + "(" + input.Placeholder + ")");
+                case Switch toggle:
+                    return Line("switch", toggle, toggle.IsToggled ? "on" : "off");
+                case SfCheckBox box:
+                    return Line("checkbox", box, (box.IsChecked ? "[x] " : "[ ] ") + string.Join(" ", Texts(box)));
+                case SfButton button:
+                    return Line("button", button, string.Join(" ", Texts(button)));
+                case SfPicker picker:
+                    return Line("picker", picker, string.Join(" | ", Items(picker).Select(i => i.Item == picker.SelectedItem ? "[" + i.Text + "]" : i.Text)));
+                case Cell cell:
+                    return Line("row", cell, string.Join(" | ", Texts(cell)));
+                case SfPullToRefresh puller:
+                    return Line("pull-to-refresh", puller, puller.IsRefreshing ? "refreshing" : string.Empty);
+                case ListView list when list.IsPullToRefreshEnabled:
+                    return Line("list", list, list.IsRefreshing ? "pull to refresh, refreshing" : "pull to refresh");
+                case ActivityIndicator spinner when spinner.IsRunning:
+                case Syncfusion.SfBusyIndicator.XForms.SfBusyIndicator busy when busy.IsBusy:
+                    return Line("busy", (View)element, string.Empty);
+                case View view when Tappable(view) && (Key(view) != null || AutomationProperties.GetName(view) != null):
+                    return Line("tap-area", view, AutomationProperties.GetName(view));
+                default:
+                    return null;
+            }
+        }
+
+        private static string Line(string kind, Element element, string text)
+        {
+            var key = Key(element);
+            var line = kind + (key == null ? string.Empty : " #" + key);
+            return string.IsNullOrEmpty(text) ? (kind == "label" ? null : line) : line + ": " + text.Replace("\r", string.Empty).Replace("\n", " ");
+        }
+
+        private static string Key(Element element)
+        {
+            return element.AutomationId ?? element.StyleId;
+        }
+
+        private static string Text(Label label)
+        {
+            return label.Text ?? label.FormattedText?.ToString();
+        }
+
+        /// <summary>
+        /// The texts shown inside an element (labels and entries), for buttons and list rows.
+        /// </summary>
+        private static IEnumerable<string> Texts(Element element)
+        {
+            return Elements(element).Select(e => e is Label l ? Text(l) : (e as InputView)?.Text).Where(t => !string.IsNullOrEmpty(t));
+        }
+
+        private static IEnumerable<(object Item, string Text)> Items(SfPicker picker)
+        {
+            var path = picker.DisplayMemberPath;
+            return (picker.ItemsSource?.Cast<object>() ?? Enumerable.Empty<object>()).Select(i =>
+                (i, string.IsNullOrEmpty(path) ? i?.ToString() : i?.GetType().GetProperty(path)?.GetValue(i)?.ToString()));
+        }
+
+        /// <summary>
+        /// The visible elements below the given one, depth first (an invisible element hides what it holds).
+        /// </summary>
+        private static IEnumerable<Element> Elements(Element root)
+        {
+            if (root == null)
+            {
+                yield break;
+            }
+            foreach (var child in ((IElementController)root).LogicalChildren.ToList())
+            {
+                if (child is VisualElement visual && !visual.IsVisible)
+                {
+                    continue;
+                }
+                yield return child;
+                foreach (var inner in Elements(child))
+                {
+                    yield return inner;
+                }
+            }
+        }
+
+        #endregion
+
+        #region Touching
+
+        /// <summary>
+        /// Taps what the key names: a tab, a picker's item, or an element (by AutomationId or x:Name, by its text,
+        /// or by its accessibility name). The touch goes to the element or, when it does not take touches, to what
+        /// lies beneath it (in the same grid cell) or holds it: gesture recognizers, a button's click, a switch, a
+        /// list row; a pull-to-refresh named itself is pulled. Returns what went wrong, or null.
+        /// </summary>
+        public static string Tap(Application app, string key)
+        {
+            var top = Visible(app);
+            var page = Inner(top, new List<string>());
+            var elements = Elements(page).ToList();
+            var named = elements.FirstOrDefault(e => Key(e) == key);
+            if (named == null)
+            {
+                var tab = Tabs(top).FirstOrDefault(t => TabTitle(t.Tab) == key);
+                if (tab.Owner != null)
+                {
+                    tab.Owner.CurrentPage = tab.Tab;
+                    return null;
+                }
+                var item = elements.OfType<SfPicker>().SelectMany(p => Items(p).Select(i => (Picker: p, i.Item, i.Text))).FirstOrDefault(i => i.Text == key);
+                if (item.Picker != null)
+                {
+                    item.Picker.SelectedItem = item.Item;
+                    return null;
+                }
+            }
+            var target = named
+                ?? elements.FirstOrDefault(e => OwnText(e) == key)
+                ?? elements.FirstOrDefault(e => AutomationProperties.GetName(e) == key)
+                ?? elements.FirstOrDefault(e => string.Equals(OwnText(e), key, StringComparison.OrdinalIgnoreCase));
+            switch (target)
+            {
+                case null:
+                    return "nothing on the screen is " + key;
+                case SfPullToRefresh puller:
+                    puller.Pull();
+                    return null;
+                case ListView list when list.IsPullToRefreshEnabled:
+                    list.IsRefreshing = true;
+                    list.RefreshCommand?.Execute(null);
+                    return null;
+                case Span span when span.GestureRecognizers.Count > 0:
+                    span.GestureRecognizers.OfType<TapGestureRecognizer>().ToList().ForEach(g => g.SendTapped((View)span.Parent.Parent));
+                    return null;
+            }
+            for (var element = target; element != null && !(element is Page); element = element.Parent)
+            {
+                var beneath = element.Parent is Grid grid ? grid.Children.TakeWhile(c => c != element).Reverse().Where(c => c.IsVisible && Overlap(c, element)) : Enumerable.Empty<View>();
+                foreach (var candidate in new[] { element }.Concat(beneath))
+                {
+                    if (candidate is VisualElement visual && (visual.InputTransparent || !Takes(candidate)))
+                    {
+                        continue;
+                    }
+                    if (candidate is VisualElement { IsEnabled: false })
+                    {
+                        return key + " is disabled";
+                    }
+                    Touch(candidate);
+                    return null;
+                }
+            }
+            return key + " takes no tap";
+        }
+
+        /// <summary>
+        /// Sets the text of the entry the argument starts with (by AutomationId, x:Name or placeholder; the longest
+        /// match wins), as typing does; its two-way binding passes the text on.
+        /// </summary>
+        public static string Type(Application app, string argument)
+        {
+            var match = Elements(Inner(Visible(app), new List<string>())).OfType<InputView>()
+                .SelectMany(i => new[] { i.AutomationId, i.StyleId, i.Placeholder }.Where(k => !string.IsNullOrEmpty(k) && (argument == k || argument.StartsWith(k + " "))).Select(k => (Input: i, Key: k)))
+                .OrderByDescending(m => m.Key.Length).FirstOrDefault();
+            if (match.Input == null)
+            {
+                return "no entry on the screen for " + argument;
+            }
+            match.Input.Text = argument.Length > match.Key.Length ? argument.Substring(match.Key.Length + 1) : string.Empty;
+            return null;
+        }
+
+        private static IEnumerable<(MultiPage<Page> Owner, Page Tab)> Tabs(Page page)
+        {
+            for (; page != null; page = page is NavigationPage navigation ? navigation.CurrentPage : (page as MultiPage<Page>)?.CurrentPage)
+            {
+                if (page is MultiPage<Page> tabs)
+                {
+                    foreach (var tab in tabs.Children)
+                    {
+                        yield return (tabs, tab);
+                    }
+                }
+            }
+        }
+
+        private static string OwnText(Element element)
+        {
+            switch (element)
+            {
+                case Label label:
+                    return Text(label);
+                case Span span:
+                    return span.Text;
+                case SfButton button:
+                    return string.Join(" ", Texts(button));
+                default:
+                    return null;
+            }
+        }
+
+        private static bool Tappable(View view)
+        {
+            return view.GestureRecognizers.OfType<TapGestureRecognizer>().Any();
+        }
+
+        private static bool Takes(Element element)
+        {
+            return element is Switch || element is SfButton || (element is View view && Tappable(view)) || (element is Cell && element.Parent is ListView);
+        }
+
+        private static void Touch(Element element)
+        {
+            switch (element)
+            {
+                case Switch toggle:
+                    toggle.IsToggled = !toggle.IsToggled;
+                    break;
+                case SfButton button:
+                    button.SendClicked();
+                    break;
+                case Cell cell:
+                    ((ListView)cell.Parent).NotifyRowTapped(-1, cell);
+                    break;
+                default:
+                    var view = (View)element;
+                    view.GestureRecognizers.OfType<TapGestureRecognizer>().ToList().ForEach(g => g.SendTapped(view));
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// Whether two children of a grid share a cell (so the earlier one lies beneath the later one).
+        /// </summary>
+        private static bool Overlap(BindableObject a, BindableObject b)
+        {
+            bool Spans(int start, int span, int otherStart, int otherSpan) => start < otherStart + otherSpan && otherStart < start + span;
+
+            return Spans(Grid.GetRow(a), Grid.GetRowSpan(a), Grid.GetRow(b), Grid.GetRowSpan(b))
+                && Spans(Grid.GetColumn(a), Grid.GetColumnSpan(a), Grid.GetColumn(b), Grid.GetColumnSpan(b));
+        }
+
+        #endregion
+    }
+}
