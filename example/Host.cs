@@ -65,7 +65,7 @@ namespace QuaraRia.Example
         /// </summary>
         public string Start()
         {
-            SetDefault("QUARARIA_APPDATA", Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".quararia"));
+            SetDefault("QUARARIA_APPDATA", WorldSettings.AppDataDirectory);
             SetDefault("XDG_DATA_HOME", Environment.GetEnvironmentVariable("QUARARIA_APPDATA"));
             var browser = WorldSettings.ResolvePath("browser");
             var path = Environment.GetEnvironmentVariable("PATH") ?? string.Empty;

@@ -245,7 +245,7 @@ namespace QuaraRia.Example
                 var beneath = element.Parent is Grid grid ? grid.Children.TakeWhile(c => c != element).Reverse().Where(c => c.IsVisible && Overlap(c, element)) : Enumerable.Empty<View>();
                 foreach (var candidate in new[] { element }.Concat(beneath))
                 {
-                    if (candidate is VisualElement visual && (visual.InputTransparent || !Takes(candidate)))
+                    if (!Takes(candidate) || (candidate is VisualElement visual && visual.InputTransparent))
                     {
                         continue;
                     }

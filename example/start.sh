@@ -9,6 +9,6 @@ dotnet build stubs/ApiServer/ApiServer.csproj -v q -nologo >&2
 dotnet build example/QuaraRia.Example.csproj -v q -nologo >&2
 dotnet stubs/ApiServer/bin/Debug/net10.0/ApiServer.dll >/dev/null 2>&1 &
 server=$!
-trap 'kill $server' EXIT
+trap 'kill $server 2>/dev/null || true' EXIT
 until curl -s -o /dev/null http://127.0.0.1:5080/; do sleep 0.2; done
 dotnet example/bin/Debug/net10.0/QuaraRia.Example.dll
