@@ -112,7 +112,12 @@ namespace QuaraRia.Example
                     Run(Phone.Back);
                     break;
                 case "wait":
-                    Run(() => MainThreadQueue.Pump(TimeSpan.FromSeconds(double.Parse(argument, System.Globalization.CultureInfo.InvariantCulture))));
+                    if (!double.TryParse(argument, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var seconds))
+                    {
+                        Output.WriteLine("? wait takes seconds");
+                        break;
+                    }
+                    Run(() => MainThreadQueue.Pump(TimeSpan.FromSeconds(seconds)));
                     break;
                 case "tap":
                     Act(() => Example.Screen.Tap(Application.Current, argument));
