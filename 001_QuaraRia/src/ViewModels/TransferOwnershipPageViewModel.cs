@@ -1,8 +1,6 @@
 using Akavache;
 using QuaraRia.Common.Constants;
 using QuaraRia.Common.Utils;
-using QuaraRia.Enums;
-using QuaraRia.Extensions;
 using QuaraRia.Interfaces;
 using QuaraRia.Model;
 using QuaraRia.Resx;

@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 using Xamarin.Essentials;
 using Acr.UserDialogs;
 using Prism.Navigation;
-using QuaraRia.Common.Bluetooth;
 using QuaraRia.Common.Effects;
 using Plugin.BLE.Abstractions.Exceptions;
 using QuaraRia.Common.Utils;
@@ -23,6 +22,7 @@ namespace QuaraRia.Views
         public AddEditApplianceBLE()
         {
             InitializeComponent();
+            NavigationPage.SetHasNavigationBar(this, false);
         }
 
         private void InitializeComponent()

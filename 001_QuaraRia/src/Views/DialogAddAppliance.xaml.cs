@@ -1,12 +1,8 @@
 using System.ComponentModel.DataAnnotations;
 using System.Runtime.CompilerServices;
-using QuaraRia.Common.Helpers;
-using QuaraRia.Common.Models;
 using QuaraRia.Common.Utils;
 using QuaraRia.Controls;
-using QuaraRia.Resources;
 using QuaraRia.ViewModels;
-using QuaraRia.ViewModels.MobileControl;
 using Newtonsoft.Json;
 using Prism.Navigation;
 using Prism.Services;

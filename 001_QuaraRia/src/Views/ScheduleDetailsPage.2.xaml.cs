@@ -1,7 +1,5 @@
 using System;
 using QuaraRia.Common.Constants;
-using QuaraRia.Common.Enums;
-using QuaraRia.Common.Types;
 using QuaraRia.Common.Utils;
 using QuaraRia.ViewModels;
 using FFImageLoading.Forms;
@@ -11,14 +9,8 @@ using Xamarin.Forms.Xaml;
 
 namespace QuaraRia.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ScheduleDetailsPage : ContentPage
     {
-        public ScheduleDetailsPage()
-        {
-            InitializeComponent();
-        }
-
         private sealed class PeriodCellTemplate
         {
             readonly ScheduleDetailsPage page;

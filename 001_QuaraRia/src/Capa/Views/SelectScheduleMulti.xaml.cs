@@ -1,5 +1,4 @@
 using QuaraRia.Common;
-using QuaraRia.Resources;
 using FFImageLoading.Forms;
 using Xamarin.Forms;
 using FFImageLoading;

@@ -1,9 +1,7 @@
 using Akavache;
 using QuaraRia.Common.Constants;
-using QuaraRia.Common.Extensions;
 using QuaraRia.Common.Utils;
 using QuaraRia.Model;
-using QuaraRia.Repository;
 using QuaraRia.Resx;
 using MobileControls.Common.Utils;
 using MobileControls.Model.ControlModels;

@@ -37,6 +37,10 @@ namespace QuaraRia.ViewModels
             get => _addScheduleRequest;
             set => SetProperty(ref _addScheduleRequest, value);
         }
+
+        /// <summary>The page's "copy from" label and entry, handed over by AddSchedule on iOS.</summary>
+        public Xamarin.Forms.Label copyPlanFrom;
+        public Xamarin.Forms.Entry copySchedule;
         #endregion
 
         #region ... Constructor ...

@@ -1,7 +1,6 @@
 using Acr.UserDialogs;
 using Akavache;
 using QuaraRia.Common.Constants;
-using QuaraRia.Extensions;
 using QuaraRia.Interfaces;
 using QuaraRia.Model;
 using MobileControls.Common.Utils;

@@ -10,10 +10,12 @@ using QuaraRia.Configuration;
 using QuaraRia.Interfaces;
 using QuaraRia.Model;
 using QuaraRia.Resx;
+using QuaraRia.Views;
 using FFImageLoading;
 using Microsoft.Identity.Client;
 using MobileControls.Common;
 using MobileControls.Common.Utils;
+using Logger = MobileControls.Common.Utils.Logger;
 using MobileControls.Model.ControlModels;
 using MobileControls.Models;
 using Newtonsoft.Json.Linq;
@@ -370,7 +372,7 @@ namespace QuaraRia.ViewModels
                         await Task.Delay(500);
                         await OnPasswordReset();
                     }
-                    else if ((ex as MsalException)?.ErrorCode != MsalError.AuthenticationCanceledError && (ex as MsalException)?.ErrorCode != MsalError.AccessDeniedError)
+                    else if ((ex as MsalException)?.ErrorCode != MsalError.AuthenticationCanceledError && (ex as MsalException)?.ErrorCode != MsalError.AccessDenied)
                     {
                         Logger.LogException(ex, nameof(ExecuteUserSignInSignUpCommand), nameof(LoginSignupViewModel), "");
                         await ShowSimpleDialogMessage(_dialogMessages.ErrorLoggingIn, true);

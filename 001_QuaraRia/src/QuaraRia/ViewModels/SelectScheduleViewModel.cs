@@ -13,7 +13,6 @@ using QuaraRia.Interfaces;
 using QuaraRia.Model;
 using Akavache;
 using QuaraRia.Resx;
-using QuaraRia.Helpers.Logging;
 using MobileControls.Models;
 using Xamarin.Essentials;
 using MobileControls.Sizers;
@@ -24,7 +23,6 @@ using System.Reactive.Linq;
 using Rg.Plugins.Popup.Services;
 using Prism.Services;
 using Acr.UserDialogs;
-using QuaraRia.Views.SlimPopUps;
 using MobileControls.Model.ControlModels;
 
 namespace QuaraRia.ViewModels

@@ -10,6 +10,7 @@ using FFImageLoading.Transformations;
 using FFImageLoading.Work;
 using Microsoft.Identity.Client;
 using MobileControls.Common.Utils;
+using Logger = MobileControls.Common.Utils.Logger;
 using MobileControls.Models;
 using Prism.Navigation;
 using System;

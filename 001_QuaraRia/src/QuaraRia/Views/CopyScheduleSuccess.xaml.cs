@@ -1,6 +1,5 @@
 using QuaraRia.Common.Constants;
 using QuaraRia.Common.Utils;
-using QuaraRia.Modules.Dashboard.ViewModels.Schedule;
 using FFImageLoading.Transformations;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

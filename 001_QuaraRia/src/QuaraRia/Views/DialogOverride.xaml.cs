@@ -2,7 +2,6 @@ using Prism;
 using Prism.Mvvm;
 using Prism.Ioc;
 using Prism.Unity;
-using QuaraRia.Resources;
 using Xamarin.Forms.Xaml;
 using QuaraRia.Controls;
 using QuaraRia.ViewModels;

@@ -1,7 +1,4 @@
-using QuaraRia.Settings;
 using QuaraRia.ViewModels;
-using QuaraRia.Models;
-using QuaraRia.Converters;
 using QuaraRia.Controls;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -10,6 +10,8 @@ namespace QuaraRia.Views
     {
         private sealed partial class au
         {
+            internal object[] parentValues;
+
             internal object LoadDataTemplate()
             {
                 var page = FindPage();

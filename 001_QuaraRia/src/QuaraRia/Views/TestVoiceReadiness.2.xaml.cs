@@ -10,6 +10,8 @@ namespace QuaraRia.Views
     {
         private sealed partial class SiteZoneCellTemplate
         {
+            internal TestVoiceReadiness root;
+
             internal object LoadDataTemplate()
             {
                 var cell = new ViewCell();
@@ -264,7 +266,7 @@ namespace QuaraRia.Views
                 zonePickerFrame.SetBinding(AutomationProperties.NameProperty, zonePickerName);
 
                 var openPickerTap = new TapGestureRecognizer();
-                openPickerTap.SetBinding(TapGestureRecognizer.CommandProperty, new Binding("BindingContext.OpenPickerCommand", source: root.FindByName("Page")));
+                openPickerTap.SetBinding(TapGestureRecognizer.CommandProperty, new Binding("BindingContext.OpenPickerCommand", source: root));
                 openPickerTap.SetBinding(TapGestureRecognizer.CommandParameterProperty, ".");
                 zonePickerFrame.GestureRecognizers.Add(openPickerTap);
 

@@ -28,6 +28,17 @@ namespace QuaraRia.Views
             InitializeComponent();
         }
 
+        /// <summary>
+        /// Keeps only letters and spaces in a site's new name, as AddEditSite does.
+        /// </summary>
+        private void TxtSiteName_TextChanged(object sender, TextChangedEventArgs e)
+        {
+            if (sender is Entry entry && e.NewTextValue != null)
+            {
+                entry.Text = System.Text.RegularExpressions.Regex.Replace(e.NewTextValue, "[^a-zA-Z ]", string.Empty);
+            }
+        }
+
         private void InitializeComponent()
         {
             Page = this;
@@ -105,7 +116,7 @@ namespace QuaraRia.Views
             lstVoiceTestResults.BackgroundColor = Color.FromRgb(242, 242, 246);
             lstVoiceTestResults.SeparatorColor = Color.FromRgb(242, 242, 246);
             lstVoiceTestResults.Footer = new Label();
-            lstVoiceTestResults.ItemTemplate = new DataTemplate(LoadDataTemplate);
+            lstVoiceTestResults.ItemTemplate = new DataTemplate(new SiteZoneCellTemplate { root = this }.LoadDataTemplate);
             resultsLayout.Children.Add(lstVoiceTestResults);
 
             var resultsFooter = new StackLayout();

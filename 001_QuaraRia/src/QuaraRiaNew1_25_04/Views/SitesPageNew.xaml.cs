@@ -3,28 +3,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using FFImageLoading.Forms;
 using XamarinEssentials = Xamarin.Essentials;
-using QuaraRia.API;
 using QuaraRia.Common.Converters;
-using QuaraRia.Common.Extensions;
-using QuaraRia.Common.Helpers;
-using QuaraRia.Common.IoC;
-using QuaraRia.Common.Services;
-using QuaraRia.Common.Services.DemoDevice;
-using QuaraRia.Common.Services.BrisaroConnect.Interfaces;
-using QuaraRia.Common.Services.BrisaroConnect.Interfaces.DeviceControl;
-using QuaraRia.Common.Services.BrisaroConnect.Service;
-using QuaraRia.Common.Services.Storage;
-using QuaraRia.Common.Services.Telemetry;
-using QuaraRia.Common.Services.Time;
-using QuaraRia.Common.Services.Translate;
-using QuaraRia.Common.Services.UserDialogs;
 using QuaraRia.Common.Utils;
-using QuaraRia.Common.Views;
-using QuaraRia.Models;
-using QuaraRia.PageModels.Helper;
-using QuaraRia.PageModels.Solo;
-using QuaraRia.Resources;
-using QuaraRia.Common.Services.BrisaroConnect;
 
 namespace QuaraRia.Views
 {

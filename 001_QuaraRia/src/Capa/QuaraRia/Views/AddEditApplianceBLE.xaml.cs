@@ -3,14 +3,8 @@ using Xamarin.Forms.Xaml;
 
 namespace QuaraRia.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class AddEditApplianceBLE : ContentPage
     {
-        public AddEditApplianceBLE()
-        {
-            InitializeComponent();
-            NavigationPage.SetHasNavigationBar(this, false);
-        }
         protected override bool OnBackButtonPressed()
         {
             return true;

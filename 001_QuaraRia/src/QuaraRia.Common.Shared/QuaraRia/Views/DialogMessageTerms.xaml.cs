@@ -12,7 +12,6 @@ using Prism.Commands;
 
 using System.Resources;
 using MobileControls.Common.Converters;
-using QuaraRia.Common.Style;
 using QuaraRia.Controls;
 
 namespace QuaraRia.Views

@@ -1,3 +1,4 @@
+global using ScheduleMode = QuaraRia.Common.Constants.ScheduleMode;
 global using VerifyOrAddApplianceExtraVerificationInfoType = QuaraRia.Common.Constants.EExtraVerificationInfoType;
 
 namespace QuaraRia.Common.Constants
@@ -125,8 +126,6 @@ namespace QuaraRia.Common.Constants
     public enum NotificationType { General, HubInvitation, SiteInvitation, UserInvitationResponse }
 
     public enum ESelectCountryMode { AutoPopup, ManualPopup }
-
-    public enum CornerRadiusType { Start, BothEnds, BothCurve }
 
     public enum ETimePickerType { OneTime }
 

@@ -10,6 +10,7 @@ using QuaraRia.Common.Constants;
 using QuaraRia.Common.DependancyService;
 using QuaraRia.Model;
 using QuaraRia.Resx;
+using QuaraRia.Views;
 using MobileControls.Common.Utils;
 using MobileControls.Model.ControlModels;
 using MobileControls.Models;
@@ -208,6 +209,12 @@ namespace QuaraRia.ViewModels
             }
         }
 
+        /// <summary>
+        /// The form several view models call: the page is this view model.
+        /// </summary>
+        public void HandleError(Exception ex, string source = null, DialogMessage message = null, Guid siteIdToReturnTo = default) =>
+            HandleError(ex, source, GetType().Name, message, siteIdToReturnTo);
+
         public void HandleError(Exception ex, string method, string page, DialogMessage message = null, Guid siteIdToReturnTo = default)
         {
             try
@@ -395,7 +402,7 @@ namespace QuaraRia.ViewModels
         {
             try
             {
-                await (PrismApplicationBase.Current as App).GoBackToRootOrOverview(_dialogs, siteIdToSelect, showApplianceList, showLoading);
+                await (Prism.PrismApplicationBase.Current as App).GoBackToRootOrOverview(_dialogs, siteIdToSelect, showApplianceList, showLoading);
             }
             catch (Exception ex)
             {

@@ -1,7 +1,6 @@
 using QuaraRia.Common.Constants;
 using QuaraRia.Common.Utils;
 using QuaraRia.Model;
-using QuaraRia.Models;
 using QuaraRia.Resx;
 using MobileControls.Common;
 using MobileControls.Common.Utils;

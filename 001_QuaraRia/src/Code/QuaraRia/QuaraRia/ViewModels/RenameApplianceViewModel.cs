@@ -5,7 +5,6 @@ using System.Reactive.Linq;
 using System.Windows.Input;
 using Akavache;
 using QuaraRia.Common.Constants;
-using QuaraRia.Extensions;
 using QuaraRia.Interfaces;
 using QuaraRia.Model;
 using MobileControls.Common.Utils;

@@ -17,6 +17,7 @@ using MobileControls;
 using MobileControls.Common;
 using MobileControls.Common.DependancyService;
 using MobileControls.Common.Utils;
+using Logger = MobileControls.Common.Utils.Logger;
 using Microsoft.AppCenter;
 using Microsoft.AppCenter.Analytics;
 using Microsoft.AppCenter.Crashes;

@@ -57,6 +57,7 @@ namespace QuaraRia.Views
 
             pullToRefresh.PullingViewTemplate = template;
             pullToRefresh.RefreshingViewTemplate = template;
+            lstNotifications.ItemTemplate = new DataTemplate(new au { parentValues = new object[] { this } }.LoadDataTemplate);
 
 
 

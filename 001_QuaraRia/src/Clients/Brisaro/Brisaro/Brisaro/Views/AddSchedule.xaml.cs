@@ -24,8 +24,8 @@ namespace QuaraRia.Views
 
             if (Device.RuntimePlatform == Device.iOS)
             {
-                ((QuaraRia.ViewModels.AddSchedule.AddSchedulePageViewModel)BindingContext).copyPlanFrom = copyPlanFrom;
-                ((QuaraRia.ViewModels.AddSchedule.AddSchedulePageViewModel)BindingContext).copySchedule = copySchedule;
+                ((QuaraRia.ViewModels.AddScheduleViewModel)BindingContext).copyPlanFrom = copyPlanFrom;
+                ((QuaraRia.ViewModels.AddScheduleViewModel)BindingContext).copySchedule = copySchedule;
             }
         }
 
