@@ -1,6 +1,4 @@
-using System;
 using System.Windows.Input;
-using MobileControls.Common.Utils;
 using MobileControls.Model.ControlModels;
 using Prism.Mvvm;
 using Prism.Navigation;
@@ -53,20 +51,9 @@ namespace QuaraRia.ViewModels
             Config = parameters.GetValue<ContextDialogConfig>("config");
         }
 
-        private async void ExecuteItemTappedCommand(ContextDialogItem item)
+        private void ExecuteItemTappedCommand(ContextDialogItem item)
         {
-            try
-            {
-                await _navigationService.GoBackAsync();
-                if (item.Action != null)
-                {
-                    await item.Action();
-                }
-            }
-            catch (Exception ex)
-            {
-                Logger.LogException(ex, nameof(ExecuteItemTappedCommand));
-            }
+            CommonDialogViewModel.CloseThenRun(_navigationService, item.Action);
         }
 
         #endregion

@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using System.Windows.Input;
 using MobileControls.Common.Utils;
 using MobileControls.Model.ControlModels;
@@ -65,24 +66,32 @@ namespace QuaraRia.ViewModels
             RaisePropertyChanged(string.Empty);
         }
 
-        private async void ExecuteButtonTappedCommand(DialogButton button)
+        /// <summary>
+        /// Closes the popup the navigation service belongs to, then runs the action (when there is one).
+        /// </summary>
+        internal static async void CloseThenRun(INavigationService navigationService, Func<Task> action)
+        {
+            try
+            {
+                await navigationService.GoBackAsync();
+                if (action != null)
+                {
+                    await action();
+                }
+            }
+            catch (Exception ex)
+            {
+                Logger.LogException(ex, nameof(CloseThenRun));
+            }
+        }
+
+        private void ExecuteButtonTappedCommand(DialogButton button)
         {
             if (button.ValidateContent && _config.Content?.Validate() == false)
             {
                 return;
             }
-            try
-            {
-                await _navigationService.GoBackAsync();
-                if (button.ButtonAction != null)
-                {
-                    await button.ButtonAction();
-                }
-            }
-            catch (Exception ex)
-            {
-                Logger.LogException(ex, nameof(ExecuteButtonTappedCommand));
-            }
+            CloseThenRun(_navigationService, button.ButtonAction);
         }
 
         private async void ExecuteParagraphTappedCommand(Paragraph paragraph)
