@@ -108,6 +108,7 @@ namespace QuaraRia.Services
             {
                 var result = await _app.AcquireTokenInteractive(_configuration.B2CScopes)
                     .WithB2CAuthority(Authority(policy))
+                    .WithParentActivityOrWindow(App.ParentActivityOrWindow)
                     .ExecuteAsync();
                 return ToUserContext(result);
             }
