@@ -1,3 +1,4 @@
+using QuaraRia.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -17,6 +18,7 @@ namespace QuaraRia.Views
 
         protected override bool OnBackButtonPressed()
         {
+            (BindingContext as AddZoneViewModel)?.CloseCommand.Execute(null);
             return true;
         }
     }

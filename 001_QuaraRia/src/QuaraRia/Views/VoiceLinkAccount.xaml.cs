@@ -1,3 +1,4 @@
+using QuaraRia.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -13,6 +14,12 @@ namespace QuaraRia.Views
         {
             InitializeComponent();
             NavigationPage.SetHasNavigationBar(this, false);
+        }
+
+        protected override bool OnBackButtonPressed()
+        {
+            (BindingContext as VoiceLinkAccountViewModel)?.NavigateBackToSettingsCommand.Execute(null);
+            return true;
         }
     }
 }
