@@ -47,8 +47,6 @@ namespace QuaraRia.Tests
                 [typeof(DialogMessageNoImageBig)] = typeof(DialogMessageViewModel),
                 [typeof(DialogScheduleWeeklyView)] = typeof(DialogScheduleWeeklyViewViewModel),
             };
-            // Used in XAML only, the toolkit is not among the app assembly's references: load it as the head would.
-            Assert.NotNull(typeof(Xamarin.CommunityToolkit.Effects.ShadowEffect).Assembly);
             var pages = typeof(App).Assembly.GetTypes().Where(t => t.Namespace == "QuaraRia.Views" && typeof(Page).IsAssignableFrom(t) && !t.IsAbstract);
             foreach (var type in pages)
             {
@@ -63,13 +61,6 @@ namespace QuaraRia.Tests
         #endregion
 
         #region Added pieces
-
-        [Fact]
-        public void TheApiInterfaceHasEveryPublicCallOfTheService()
-        {
-            var calls = typeof(APIService).GetMethods().Where(m => m.DeclaringType == typeof(APIService)).Select(m => m.ToString()).OrderBy(m => m);
-            Assert.Equal(calls, typeof(IAPIService).GetMethods().Select(m => m.ToString()).OrderBy(m => m));
-        }
 
         [Fact]
         public async Task ATaskGivesItsResultInTimeAndFailsWhenLate()

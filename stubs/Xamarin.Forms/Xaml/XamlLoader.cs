@@ -549,10 +549,29 @@ namespace Xamarin.Forms.Xaml
             {
                 if (!Types.TryGetValue(fullName, out var type))
                 {
-                    type = FindLoaded(fullName) ?? (LoadReferences(_assembly, new HashSet<string>()) ? FindLoaded(fullName) : null);
+                    type = FindLoaded(fullName) ?? (LoadReferences(_assembly, new HashSet<string>()) ? FindLoaded(fullName) : null)
+                        ?? LoadNamed(ns == Toolkit.NamespaceName ? "Xamarin.CommunityToolkit" : AssemblyPart(ns))?.GetType(fullName);
                     Types[fullName] = type;
                 }
                 return type;
+            }
+        }
+
+        /// <summary>
+        /// The assembly= part of a clr-namespace xmlns: an assembly the XAML names but the compiled code may not reference.
+        /// </summary>
+        private static string AssemblyPart(string ns) =>
+            ns.Split(';').Select(p => p.Trim()).FirstOrDefault(p => p.StartsWith("assembly="))?.Substring(9);
+
+        private static Assembly LoadNamed(string assemblyName)
+        {
+            try
+            {
+                return assemblyName == null ? null : Assembly.Load(new AssemblyName(assemblyName));
+            }
+            catch (IOException)
+            {
+                return null;
             }
         }
 
