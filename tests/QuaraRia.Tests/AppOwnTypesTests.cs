@@ -5,6 +5,7 @@ using System.Resources;
 using System.Threading.Tasks;
 using Akavache;
 using QuaraRia.Common.Constants;
+using QuaraRia.Common.Converters;
 using QuaraRia.Common.Utils;
 using QuaraRia.Helpers;
 using QuaraRia.Model;
@@ -73,7 +74,48 @@ namespace QuaraRia.Tests
             Assert.Equal((int)ScheduleMode.Comfort, (int)OverrideModeEnumHelper.ScheduledPeriodMode.DayAndNightScheduleActiveWindow);
             Assert.Equal((int)ScheduleMode.Off, (int)OverrideModeEnumHelper.ScheduledPeriodMode.OfficeUseScheduleActiveWindow);
             Assert.Equal((int)DialogButtonType.Away, (int)OverrideModeEnumHelper.ZoneHolidayAwayOverrideMode.Away);
-            Assert.Equal(Constants.ShortToModeText[(short)ScheduleMode.Eco], new TranslateScreenReaderExtension { Text = "EcoMode" }.ProvideValue(null));
+            Assert.Equal(Constants.ShortToModeText[(short)ScheduleMode.Eco], ScreenReader("EcoMode"));
+        }
+
+        private static DirectZoneSetting Zone(ApplianceMode mode, ScheduleMode periodMode)
+        {
+            var schedule = new DirectSchedule();
+            for (short day = 0; day < 7; day++)
+            {
+                schedule.DirectSchedulePeriods.Add(new DirectSchedulePeriod { DayOfWeek = day, StartTime = 0, Mode = (short)periodMode });
+            }
+            return new DirectZoneSetting { CurrentMode = (short)mode, DirectSchedule = schedule };
+        }
+
+        private static object ScreenReader(string key) => new TranslateScreenReaderExtension { Text = key }.ProvideValue(null);
+
+        [Fact]
+        public void AZonesModeIsReadFromItsOverrideOrElseItsSchedulePeriod()
+        {
+            var voice = new ZoneModeToVoiceConverter();
+
+            Assert.Equal(ScreenReader("EcoMode"), voice.Convert(Zone(ApplianceMode.EcoTimed, ScheduleMode.Comfort), typeof(string), null, null));
+            Assert.Equal(ScreenReader("AwayMode"), voice.Convert(Zone(ApplianceMode.AwayNow, ScheduleMode.Comfort), typeof(string), null, null));
+            Assert.Equal(ScreenReader("ConfortMode"), voice.Convert(Zone(ApplianceMode.Timer, ScheduleMode.Comfort), typeof(string), null, null));
+            Assert.Equal(ScreenReader("AwayMode"), voice.Convert(Zone(ApplianceMode.Timer, ScheduleMode.Away), typeof(string), null, null));
+            Assert.Equal(true, new ZoneModeToTempVisibilityConverter().Convert(Zone(ApplianceMode.ComfortConstant, ScheduleMode.Off), typeof(bool), null, null));
+            Assert.Equal(false, new ZoneModeToTempVisibilityConverter().Convert(Zone(ApplianceMode.Timer, ScheduleMode.Away), typeof(bool), null, null));
+        }
+
+        [Fact]
+        public void TheOverrideDialogMarksTheButtonOfTheModeInForce()
+        {
+            // Buttons by index: 0 schedule, 1 eco, 2 comfort, 3 away.
+            var icon = new ZoneOverrideModeToIconConverter();
+            var help = new ZoneOverrideModeToHelpTextConverter();
+            var comfortUntilDate = Zone(ApplianceMode.ComfortTimed, ScheduleMode.Eco);
+
+            Assert.Equal("ic_comfort_solid", icon.Convert(comfortUntilDate, typeof(string), 2, null));
+            Assert.Equal("ic_eco_semi", icon.Convert(comfortUntilDate, typeof(string), 1, null));
+            Assert.Equal("ic_schedule_solid", icon.Convert(Zone(ApplianceMode.Timer, ScheduleMode.Eco), typeof(string), 0, null));
+            Assert.Equal(ScreenReader("CurrentlyActive"), help.Convert(comfortUntilDate, typeof(string), 2, null));
+            Assert.Equal(ScreenReader("DoubleTapToActivate"), help.Convert(comfortUntilDate, typeof(string), 3, null));
+            Assert.Equal("ic_schedule_white", new SiteOverrideModeToIconConverter().Convert((int)OverrideModeEnumHelper.SiteOverrideMode.Schedule, typeof(string), 0, null));
         }
 
         #endregion
