@@ -101,7 +101,7 @@ namespace QuaraRia.ViewModels
                     var culture = DependencyService.Get<ILocalize>().GetCurrentCultureInfo();
 
 
-                    foreach (var ri in CultureInfo.GetCultures(CultureTypes.SpecificCultures | CultureTypes.InstalledWin32Cultures).Select(ci => new RegionInfo(ci.LCID)).Distinct())
+                    foreach (var ri in CultureInfo.GetCultures(CultureTypes.SpecificCultures | CultureTypes.InstalledWin32Cultures).Select(ci => new RegionInfo(ci.Name)).Distinct())
                     {
                         var translatedName = ri.DisplayName;
                         try
@@ -127,7 +127,7 @@ namespace QuaraRia.ViewModels
 
                     countryList.Clear();
 
-                    foreach (var ri in CultureInfo.GetCultures(CultureTypes.SpecificCultures | CultureTypes.InstalledWin32Cultures).Select(ci => new RegionInfo(ci.LCID)))
+                    foreach (var ri in CultureInfo.GetCultures(CultureTypes.SpecificCultures | CultureTypes.InstalledWin32Cultures).Select(ci => new RegionInfo(ci.Name)))
                     {
                         if (!string.IsNullOrEmpty(ri.DisplayName))
                         {
