@@ -101,6 +101,17 @@ namespace QuaraRia.Tests.Phone
         }
 
         /// <summary>
+        /// Signs the world's user in from the sign-in page: the country the picker offers, the terms accepted; returns
+        /// the screen after it (the Sites tab).
+        /// </summary>
+        public string SignIn()
+        {
+            Send("tap Sign in");
+            Send("tap OK");
+            return Send("tap I agree");
+        }
+
+        /// <summary>
         /// Closes the app (end of input) and starts it again on the same phone.
         /// </summary>
         public string Restart()
