@@ -242,7 +242,7 @@ namespace Xamarin.Forms
             value = _binding.Converter != null
                 ? _binding.Converter.Convert(values, Property.ReturnType, _binding.ConverterParameter, CultureInfo.CurrentUICulture)
                 : values;
-            if (_binding.StringFormat != null)
+            if (_binding.StringFormat != null && _binding.Converter == null)
             {
                 value = string.Format(_binding.StringFormat, value as object[] ?? new[] { value });
             }
