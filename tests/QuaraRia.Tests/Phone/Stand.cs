@@ -74,10 +74,15 @@ namespace QuaraRia.Tests.Phone
     {
         private readonly BlockingCollection<string> _lines = new BlockingCollection<string>();
         private readonly StringBuilder _log = new StringBuilder();
+        private readonly string _signInEmail;
         private Process _process;
 
-        public PhoneSession()
+        /// <summary>
+        /// A phone whose user signs in as the world's user, or as the world's other user with the given email.
+        /// </summary>
+        public PhoneSession(string signInEmail = null)
         {
+            _signInEmail = signInEmail;
             AppData = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "quararia-" + Guid.NewGuid().ToString("N"))).FullName;
             Start();
         }
@@ -144,6 +149,7 @@ namespace QuaraRia.Tests.Phone
             };
             start.Environment["QUARARIA_APPDATA"] = AppData;
             start.Environment["XDG_DATA_HOME"] = AppData;
+            start.Environment["QUARARIA_SIGNIN_EMAIL"] = _signInEmail ?? string.Empty;
             start.Environment["PATH"] = Path.Combine(Root.Path, "stubs/browser") + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH");
             _process = Process.Start(start);
             _process.OutputDataReceived += (s, e) => _lines.Add(e.Data);
