@@ -133,6 +133,7 @@ namespace QuaraRia.Tests
                 OpenUsers(phone);
                 using (var sam = InviteAndAccept(phone))
                 {
+                    Assert.Contains("row: Sam Taylor | sam.taylor@example.com | User", phone.Send("tap lstUsers"));
                     sam.Send("tap Home");
                     sam.Send("tap btnSiteSettings");
                     Assert.Contains("label #lblDialogMessage: This cannot be undone.", sam.Send("tap Delete site"));

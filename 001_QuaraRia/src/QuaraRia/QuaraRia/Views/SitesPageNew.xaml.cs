@@ -60,7 +60,6 @@ namespace QuaraRia.Views
 
             NavigationPage.SetHasNavigationBar(this, false);
             lstSites.ItemTemplate = new DataTemplate(CreateSiteCell);
-            lstZones.ItemTemplate = new DataTemplate(new bk { parentValues = new object[] { this } }.LoadDataTemplate);
 
             progressbar = new SfCircularProgressBar()
             {
