@@ -11,6 +11,7 @@ namespace QuaraRia.Tests
     public class SiteJobTests
     {
         private const string Sam = "sam.taylor@example.com";
+        private const string Athens = "entry: \"(UTC+02:00) Athens, Bucharest\" (Time zone)";
 
         [Fact]
         public void TheSitesListOpensASiteOverviewThatSwitchesSiteAndAPullFetchesASiteAddedElsewhere()
@@ -50,14 +51,12 @@ namespace QuaraRia.Tests
                 Assert.Contains("label: Name your site", phone.Send("tap Add site"));
                 phone.Send("tap SKIP");
                 phone.Send("type txtSiteName Home");
-                Assert.Contains("popup: DialogSFPicker", phone.Send("tap Time zone picker"));
-                phone.Send("tap (UTC+02:00) Athens, Bucharest");
-                Assert.Contains("entry: \"(UTC+02:00) Athens, Bucharest\" (Time zone)", phone.Send("tap OK"));
+                Assert.Contains(Athens, PickAthens(phone));
                 Assert.Contains("label: SITE CREATED", phone.Send("tap Create site"));
                 Assert.Contains("label #lblSiteName: Home", phone.Send("tap DONE"));
 
                 phone.Restart();
-                Assert.Contains("entry: \"(UTC+02:00) Athens, Bucharest\" (Time zone)", OpenEditSite(phone, "Home"));
+                Assert.Contains(Athens, OpenEditSite(phone, "Home"));
             }
         }
 
@@ -73,9 +72,7 @@ namespace QuaraRia.Tests
                 phone.Send("tap lblSiteDetails");
                 Assert.Contains("tap-area: Save changes", phone.Send("tap Site name Home"));
                 phone.Send("type txtSiteName Beach House");
-                phone.Send("tap Time zone picker");
-                phone.Send("tap (UTC+02:00) Athens, Bucharest");
-                phone.Send("tap OK");
+                PickAthens(phone);
                 var screen = phone.Send("tap Save changes");
                 Assert.Contains("page: SiteDetailsPage", screen);
                 Assert.Contains("label: Beach House", screen);
@@ -83,7 +80,7 @@ namespace QuaraRia.Tests
                 Assert.Contains("label #lblSiteName: Beach House", phone.Send("tap Back"));
 
                 phone.Restart();
-                Assert.Contains("entry: \"(UTC+02:00) Athens, Bucharest\" (Time zone)", OpenEditSite(phone, "Beach House"));
+                Assert.Contains(Athens, OpenEditSite(phone, "Beach House"));
             }
         }
 
@@ -287,6 +284,16 @@ namespace QuaraRia.Tests
             phone.Send("type txtSiteName " + name);
             phone.Send("tap Create site");
             return phone.Send("tap DONE");
+        }
+
+        /// <summary>
+        /// Picks Athens' time zone on the add or edit site page.
+        /// </summary>
+        private static string PickAthens(PhoneSession phone)
+        {
+            Assert.Contains("popup: DialogSFPicker", phone.Send("tap Time zone picker"));
+            phone.Send("tap (UTC+02:00) Athens, Bucharest");
+            return phone.Send("tap OK");
         }
 
         /// <summary>
