@@ -149,7 +149,10 @@ namespace QuaraRia.Tests.Phone
             };
             start.Environment["QUARARIA_APPDATA"] = AppData;
             start.Environment["XDG_DATA_HOME"] = AppData;
-            start.Environment["QUARARIA_SIGNIN_EMAIL"] = _signInEmail ?? string.Empty;
+            if (_signInEmail != null)
+            {
+                start.Environment["QUARARIA_SIGNIN_EMAIL"] = _signInEmail;
+            }
             start.Environment["PATH"] = Path.Combine(Root.Path, "stubs/browser") + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH");
             _process = Process.Start(start);
             _process.OutputDataReceived += (s, e) => _lines.Add(e.Data);
