@@ -89,8 +89,9 @@ namespace QuaraRia.Example
         }
 
         /// <summary>
-        /// Carries out one line: tap, type, back, wait, show or quit; waits until the app is idle and returns
-        /// the screen.
+        /// Carries out one line: tap, type, back, wait, show, push (a push message arrives: key=value pairs
+        /// separated by ';'), notification (the user taps the newest notification in the shade) or quit; waits until
+        /// the app is idle and returns the screen.
         /// </summary>
         public string Send(string line)
         {
@@ -118,6 +119,12 @@ namespace QuaraRia.Example
                         break;
                     }
                     Run(() => MainThreadQueue.Pump(TimeSpan.FromSeconds(seconds)));
+                    break;
+                case "push":
+                    Run(() => Phone.Push("fcm", argument.Split(';').Select(p => p.Split(new[] { '=' }, 2)).ToDictionary(p => p[0].Trim(), p => p.Length > 1 ? p[1].Trim() : string.Empty)).Wait());
+                    break;
+                case "notification":
+                    Act(() => Phone.TapNotification() ? null : "no notification in the shade");
                     break;
                 case "tap":
                     Act(() => Example.Screen.Tap(Application.Current, argument));

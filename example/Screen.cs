@@ -72,7 +72,7 @@ namespace QuaraRia.Example
 
         /// <summary>
         /// The page shown inside navigation and tabbed pages; each tabbed page adds a "tabs:" line, the current tab
-        /// in brackets.
+        /// in brackets, a tab with the unread-notifications badge followed by "(badge)".
         /// </summary>
         private static Page Inner(Page page, List<string> lines)
         {
@@ -84,7 +84,7 @@ namespace QuaraRia.Example
                 }
                 else if (page is MultiPage<Page> tabs)
                 {
-                    lines.Add("tabs: " + string.Join(" | ", tabs.Children.Select(t => t == tabs.CurrentPage ? "[" + TabTitle(t) + "]" : TabTitle(t))));
+                    lines.Add("tabs: " + string.Join(" | ", tabs.Children.Select((t, i) => (t == tabs.CurrentPage ? "[" + TabTitle(t) + "]" : TabTitle(t)) + Badge(tabs, i))));
                     page = tabs.CurrentPage;
                 }
                 else
@@ -92,6 +92,14 @@ namespace QuaraRia.Example
                     return page;
                 }
             }
+        }
+
+        /// <summary>
+        /// The dot the bottom bar's renderer puts on the tab that carries the unread-notifications badge.
+        /// </summary>
+        private static string Badge(MultiPage<Page> tabs, int index)
+        {
+            return tabs is QuaraRia.Controls.BottomTabbedPage bar && bar.HasUnreadNotifications && index == bar.TabIndexForNotificationIcon ? " (badge)" : string.Empty;
         }
 
         private static string TabTitle(Page tab)

@@ -232,8 +232,7 @@ namespace Xamarin.Forms
             for (var i = 0; i < values.Length; i++)
             {
                 var (binding, observer) = _parts[i];
-                observer.TryGetValue(out values[i]);
-                if (binding.Converter != null)
+                if (observer.TryGetValue(out values[i]) && binding.Converter != null)
                 {
                     values[i] = binding.Converter.Convert(values[i], typeof(object), binding.ConverterParameter, CultureInfo.CurrentUICulture);
                 }
@@ -242,7 +241,7 @@ namespace Xamarin.Forms
             value = _binding.Converter != null
                 ? _binding.Converter.Convert(values, Property.ReturnType, _binding.ConverterParameter, CultureInfo.CurrentUICulture)
                 : values;
-            if (_binding.StringFormat != null)
+            if (_binding.StringFormat != null && _binding.Converter == null)
             {
                 value = string.Format(_binding.StringFormat, value as object[] ?? new[] { value });
             }
