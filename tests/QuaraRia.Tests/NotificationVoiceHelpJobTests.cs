@@ -146,8 +146,7 @@ namespace QuaraRia.Tests
             using (var alex = new PhoneSession())
             {
                 CreateSite(alex, "Home 2");
-                alex.Send("tap SettingsPage");
-                alex.Send("tap Link your accounts");
+                OpenVoiceSetup(alex);
                 var screen = alex.Send("tap btnTestVoiceReadiness");
                 Assert.Contains("row: Home 2 | SITE NOT READY", screen);
 
@@ -171,8 +170,7 @@ namespace QuaraRia.Tests
             using (var phone = new PhoneSession())
             {
                 phone.SignIn();
-                phone.Send("tap SettingsPage");
-                phone.Send("tap Link your accounts");
+                OpenVoiceSetup(phone);
                 Assert.Contains("You need at least one site before you can test voice readiness.", phone.Send("tap btnTestVoiceReadiness"));
             }
         }
@@ -188,8 +186,7 @@ namespace QuaraRia.Tests
             using (var phone = new PhoneSession())
             {
                 phone.SignIn();
-                phone.Send("tap SettingsPage");
-                phone.Send("tap Link your accounts");
+                OpenVoiceSetup(phone);
                 Assert.Contains("page: VoiceLinkAccount", phone.Send("tap btnLinkAccounts"));
                 Assert.Contains("[android] opens android.intent.action.VIEW market://details?id=com.amazon.dee.app", phone.Send("tap btnAlexa"));
                 Assert.Contains("[android] opens android.intent.action.VIEW market://details?id=com.google.android.apps.chromecast.app", phone.Send("tap btnGoogle"));
@@ -285,6 +282,12 @@ namespace QuaraRia.Tests
             alex.Send("tap Home");
             alex.Send("type entDialog " + Sam);
             Assert.Contains("Invitation sent", alex.Send("tap Send invite"));
+        }
+
+        private static void OpenVoiceSetup(PhoneSession phone)
+        {
+            phone.Send("tap SettingsPage");
+            phone.Send("tap Link your accounts");
         }
 
         private static void OpenInbox(PhoneSession phone)
