@@ -89,8 +89,8 @@ namespace QuaraRia.Example
         }
 
         /// <summary>
-        /// Carries out one line: tap, type, back, wait, show or quit; waits until the app is idle and returns
-        /// the screen.
+        /// Carries out one line: tap, type, back, wait, show, network (off/on: the phone loses or gets its connection)
+        /// or quit; waits until the app is idle and returns the screen.
         /// </summary>
         public string Send(string line)
         {
@@ -118,6 +118,9 @@ namespace QuaraRia.Example
                         break;
                     }
                     Run(() => MainThreadQueue.Pump(TimeSpan.FromSeconds(seconds)));
+                    break;
+                case "network":
+                    Run(() => Xamarin.Essentials.Connectivity.SimulateNetworkAccess(argument == "off" ? Xamarin.Essentials.NetworkAccess.None : Xamarin.Essentials.NetworkAccess.Internet));
                     break;
                 case "tap":
                     Act(() => Example.Screen.Tap(Application.Current, argument));

@@ -221,8 +221,10 @@ namespace QuaraRia.Example
                     return null;
                 }
             }
+            // Of several elements showing the text (a dialog's title and its button), the one that takes the touch.
+            var shown = elements.Where(e => OwnText(e) == key).ToList();
             var target = named
-                ?? elements.FirstOrDefault(e => OwnText(e) == key)
+                ?? shown.FirstOrDefault(e => Receiver(e) != null) ?? shown.FirstOrDefault()
                 ?? elements.FirstOrDefault(e => AutomationProperties.GetName(e) == key)
                 ?? elements.FirstOrDefault(e => string.Equals(OwnText(e), key, StringComparison.OrdinalIgnoreCase));
             switch (target)
@@ -240,24 +242,35 @@ namespace QuaraRia.Example
                     span.GestureRecognizers.OfType<TapGestureRecognizer>().ToList().ForEach(g => g.SendTapped((View)span.Parent.Parent));
                     return null;
             }
+            var receiver = Receiver(target);
+            if (receiver == null)
+            {
+                return key + " takes no tap";
+            }
+            if (receiver is VisualElement { IsEnabled: false })
+            {
+                return key + " is disabled";
+            }
+            Touch(receiver);
+            return null;
+        }
+
+        /// <summary>
+        /// What a touch on the element reaches: the element, what lies beneath it (in the same grid cell) or what
+        /// holds it, the first that takes touches; null when none does.
+        /// </summary>
+        private static Element Receiver(Element target)
+        {
             for (var element = target; element != null && !(element is Page); element = element.Parent)
             {
                 var beneath = element.Parent is Grid grid ? grid.Children.TakeWhile(c => c != element).Reverse().Where(c => c.IsVisible && Overlap(c, element)) : Enumerable.Empty<View>();
-                foreach (var candidate in new[] { element }.Concat(beneath))
+                var candidate = new[] { element }.Concat(beneath).FirstOrDefault(c => Takes(c) && !(c is VisualElement visual && visual.InputTransparent));
+                if (candidate != null)
                 {
-                    if (!Takes(candidate) || (candidate is VisualElement visual && visual.InputTransparent))
-                    {
-                        continue;
-                    }
-                    if (candidate is VisualElement { IsEnabled: false })
-                    {
-                        return key + " is disabled";
-                    }
-                    Touch(candidate);
-                    return null;
+                    return candidate;
                 }
             }
-            return key + " takes no tap";
+            return null;
         }
 
         /// <summary>

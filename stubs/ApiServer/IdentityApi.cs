@@ -72,6 +72,11 @@ namespace ApiServer
                     Country = p.FindFirst("country")?.Value,
                     IsActive = 1
                 };
+                // Accounts support has blocked (setting BlockedUsers: e-mail addresses) register as blocked (0).
+                if (State.Config.GetSection("BlockedUsers").Get<string[]>()?.Contains(user.EmailAddress, StringComparer.OrdinalIgnoreCase) == true)
+                {
+                    user.IsActive = 0;
+                }
                 State.Users[uid] = user;
                 foreach (var site in State.Sites)
                 {

@@ -60,7 +60,7 @@ namespace QuaraRia.Services
                 return EToggleStatus.Unknown;
             }
 
-            return toggle.IsVisible ? EToggleStatus.On : EToggleStatus.Off;
+            return toggle.IsVisible ? EToggleStatus.Active : EToggleStatus.Off;
         }
 
         public async Task UpdateWithToggles(IEnumerable<FeatureToggleGroup> toggles)
