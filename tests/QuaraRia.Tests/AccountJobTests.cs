@@ -1,0 +1,234 @@
+using System.IO;
+using QuaraRia.Tests.Phone;
+using Xunit;
+
+namespace QuaraRia.Tests
+{
+    /// <summary>
+    /// Issue 12's jobs through the phone: launch gates and checks, sign-in's error paths, password and phone number,
+    /// sign-out, account deletion, profile and preferences.
+    /// </summary>
+    [Collection("Phone")]
+    public class AccountJobTests
+    {
+        #region Job 1: launch
+
+        [Fact]
+        public void AnOutdatedAppStopsAtTheUpdatePageAndAnUnsupportedOneSendsTheUserToTheSuccessorApp()
+        {
+            using (new ApiServer(("MinimumAppVersions__BrisaroWiFi", "99.0")))
+            using (var phone = new PhoneSession())
+            {
+                Assert.Contains("page: UpdateAppPage", phone.Screen);
+                Assert.Contains("[android] opens android.intent.action.VIEW market://details?id=", phone.Send("tap btnUpdate"));
+            }
+            using (new ApiServer(("FeatureToggles__0__IsVisible", "true")))
+            using (var phone = new PhoneSession())
+            {
+                Assert.Contains("page: AppNoLongerSupportedPage", phone.SignIn());
+                Assert.Contains("market://search?q=CapaConnect", phone.Send("tap btnUpdate"));
+            }
+        }
+
+        [Fact]
+        public void WithoutInternetTheNoInternetPopupStaysUntilTheConnectionIsBack()
+        {
+            using (new ApiServer())
+            using (var phone = new PhoneSession())
+            {
+                phone.SignIn();
+                Assert.Contains("page: PopupNoInternet", phone.Send("network off"));
+                phone.Send("tap TRY AGAIN");
+                Assert.Contains("label #btnTryAgain: TRY AGAIN", phone.Send("wait 2.5"));
+                phone.Send("network on");
+                phone.Send("tap TRY AGAIN");
+                Assert.Contains("page: SitesPageNew", phone.Send("wait 2.5"));
+            }
+        }
+
+        #endregion
+
+        #region Job 2: sign-in's error paths
+
+        [Fact]
+        public void ABlockedAccountGetsItsDialogAndDeclinedTermsLeaveTheUserSignedOut()
+        {
+            using (var phone = new PhoneSession())
+            {
+                using (new ApiServer(("BlockedUsers__0", "alex.morgan@example.com")))
+                {
+                    var screen = phone.SignIn();
+                    Assert.Contains("label #lblDialogTitle: Account blocked", screen);
+                    Assert.Contains("row: Contact support", screen);
+                    Assert.Contains("page: LoginSignup", phone.Send("tap OK"));
+                }
+                using (new ApiServer())
+                {
+                    Assert.Contains("popup: DialogMessageTerms", phone.Send("tap Sign in"));
+                    Assert.Contains("page: LoginSignup", phone.Send("tap Cancel"));
+                    Assert.Contains("page: LoginSignup", phone.Restart());
+                }
+            }
+        }
+
+        #endregion
+
+        #region Jobs 3 and 4: password and phone number
+
+        [Fact]
+        public void ThePasswordResetAndPhoneChangeFlowsReturnToTheirPages()
+        {
+            using (new ApiServer())
+            using (var phone = new PhoneSession())
+            {
+                Assert.Contains("row: Forgotten password", phone.Send("tap Need help?"));
+                Assert.Contains("page: LoginSignup", phone.Send("tap Forgotten password"));
+                phone.Send("tap Need help?");
+                Assert.Contains("page: LoginSignup", phone.Send("tap Change phone number"));
+
+                phone.SignIn();
+                phone.Send("tap SettingsPage");
+                Assert.Contains("page: SettingsPage", phone.Send("tap Reset password"));
+                Assert.DoesNotContain("popup:", phone.Screen);
+            }
+        }
+
+        #endregion
+
+        #region Job 5: sign out
+
+        [Fact]
+        public void SigningOutUnregistersThePushRegistrationAndEndsTheSession()
+        {
+            using (new ApiServer())
+            using (var phone = new PhoneSession())
+            {
+                phone.SignIn();
+                var preferences = Path.Combine(phone.AppData, "Preferences.json");
+                Assert.Matches("\"AzureNotificationToken\": \"[0-9a-f-]{36}\"", File.ReadAllText(preferences));
+
+                phone.Send("tap SettingsPage");
+                Assert.Contains("label #lblDialogMessage: Are you sure you want to sign out?", phone.Send("tap btnSignOut"));
+                Assert.Contains("page: SettingsPage", phone.Send("tap Cancel"));
+                phone.Send("tap btnSignOut");
+                Assert.Contains("page: LoginSignup", phone.Send("tap Sign out"));
+                Assert.Contains("\"AzureNotificationToken\": \"\"", File.ReadAllText(preferences));
+                Assert.Contains("page: LoginSignup", phone.Restart());
+            }
+        }
+
+        [Fact]
+        public void AnAccountTheServerNoLongerKnowsIsSignedOutAtTheNextStart()
+        {
+            using (var phone = new PhoneSession())
+            {
+                using (new ApiServer())
+                {
+                    phone.SignIn();
+                }
+                // A new server holds no record of the user; the token is still valid, the status check signs out.
+                using (new ApiServer())
+                {
+                    phone.Restart();
+                    Assert.True(phone.Send("wait 1").Contains("page: LoginSignup"), phone.Log);
+                }
+            }
+        }
+
+        #endregion
+
+        #region Job 6: delete account
+
+        [Fact]
+        public void DeletingTheAccountSignsOutAndTheServerForgetsTheUser()
+        {
+            using (new ApiServer())
+            using (var phone = new PhoneSession())
+            {
+                phone.SignIn();
+                phone.Send("tap SettingsPage");
+                Assert.Contains("popup: DialogDeleteAccount", phone.Send("tap Delete account"));
+                Assert.Contains("page: SettingsPage", phone.Send("tap CANCEL"));
+                phone.Send("tap Delete account");
+                Assert.Contains("page: LoginSignup", phone.Send("tap YES, DELETE"));
+                // Signing in again registers a new user, who has not accepted the terms yet.
+                Assert.Contains("popup: DialogMessageTerms", phone.Send("tap Sign in"));
+            }
+        }
+
+        #endregion
+
+        #region Job 7: edit profile
+
+        [Fact]
+        public void EditingTheProfileSavesNameAndCountryOnTheServer()
+        {
+            using (new ApiServer())
+            using (var phone = new PhoneSession())
+            {
+                phone.Send("tap Sign in");
+                phone.Send("tap New Zealand");
+                phone.Send("tap OK");
+                phone.Send("tap I agree");
+                phone.Send("tap SettingsPage");
+                phone.Send("tap Edit profile");
+                phone.Send("type First name Jo");
+                phone.Send("tap New Zealand selected");
+                phone.Send("tap Ireland");
+                Assert.Contains("entry: \"Ireland\" (Country)", phone.Send("tap OK"));
+                Assert.Contains("page: SettingsPage", phone.Send("tap itemDone"));
+
+                phone.Send("tap btnSignOut");
+                phone.Send("tap Sign out");
+                phone.Send("tap Sign in");
+                Assert.Contains("label #lblUsersName: Jo Morgan", phone.Send("tap SettingsPage"));
+                Assert.Contains("entry: \"Ireland\" (Country)", phone.Send("tap Edit profile"));
+            }
+        }
+
+        [Fact]
+        public void AnEmptyNameIsNotSavedAndLeavingWithChangesAsksFirst()
+        {
+            using (new ApiServer())
+            using (var phone = new PhoneSession())
+            {
+                phone.SignIn();
+                phone.Send("tap SettingsPage");
+                phone.Send("tap Edit profile");
+                phone.Send("type First name");
+                Assert.Contains("page: EditProfilePage", phone.Send("tap itemDone"));
+                Assert.Contains("label #lblDialogTitle: Unsaved changes", phone.Send("tap itemClose"));
+                Assert.Contains("page: SettingsPage", phone.Send("tap Discard changes"));
+                Assert.Contains("entry: \"Alex\" (First name)", phone.Send("tap Edit profile"));
+            }
+        }
+
+        #endregion
+
+        #region Job 8: privacy and preferences
+
+        [Fact]
+        public void MarketingConsentIsSavedOnTheServerAndTheLegalLinksOpen()
+        {
+            using (new ApiServer())
+            using (var phone = new PhoneSession())
+            {
+                phone.SignIn();
+                phone.Send("tap SettingsPage");
+                phone.Send("tap Privacy and terms");
+                Assert.Contains("[Browser] https://www.quararia.example/privacy", phone.Send("tap Privacy"));
+                Assert.Contains("[Browser] https://www.quararia.example/cookies", phone.Send("tap Cookie Statement"));
+                Assert.Contains("checkbox #chkAgreedToMarketing: [x]", phone.Send("tap chkAgreedToMarketing"));
+                Assert.Contains("page: SettingsPage", phone.Send("tap Back"));
+
+                phone.Send("tap btnSignOut");
+                phone.Send("tap Sign out");
+                phone.Send("tap Sign in");
+                phone.Send("tap SettingsPage");
+                Assert.Contains("checkbox #chkAgreedToMarketing: [x]", phone.Send("tap Privacy and terms"));
+            }
+        }
+
+        #endregion
+    }
+}
