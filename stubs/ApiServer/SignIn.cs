@@ -88,6 +88,11 @@ namespace ApiServer
             var world = WorldSettings.Current;
             string hint = q["login_hint"];
             var user = world.OtherUsers.Prepend(world.User).FirstOrDefault(u => string.Equals(u.Email, hint, StringComparison.OrdinalIgnoreCase)) ?? world.User;
+            // The phone-change flow keeps the number the user enters on its page (setting B2C:NewPhoneNumber).
+            if (Policy(policy) == "B2C_1_PhoneChange" && Settings["NewPhoneNumber"] != null)
+            {
+                user.PhoneNumber = Settings["NewPhoneNumber"];
+            }
             var code = NewSecret();
             Codes[code] = new Grant
             {
@@ -194,7 +199,10 @@ namespace ApiServer
             var user = grant.User;
             claims["oid"] = user.ObjectId;
             claims["sub"] = user.ObjectId;
-            claims["emails"] = new[] { user.Email };
+            if (user.Email != null)
+            {
+                claims["emails"] = new[] { user.Email };
+            }
             claims["given_name"] = user.GivenName;
             claims["family_name"] = user.Surname;
             claims["name"] = $"{user.GivenName} {user.Surname}";

@@ -1,4 +1,6 @@
+using System;
 using System.IO;
+using System.Text.Json.Nodes;
 using QuaraRia.Tests.Phone;
 using Xunit;
 
@@ -91,6 +93,27 @@ namespace QuaraRia.Tests
                 Assert.Contains("page: SettingsPage", phone.Send("tap Reset password"));
                 Assert.DoesNotContain("popup:", phone.Screen);
             }
+        }
+
+        [Fact]
+        public void APhoneAccountChangesItsNumberFromSettings()
+        {
+            // The world's user as a phone-number account (no e-mail); on the phone-change page they enter a new number.
+            var world = JsonNode.Parse(File.ReadAllText(Path.Combine(Root.Path, "stubs/world.json")));
+            world["User"]["Email"] = null;
+            var worldFile = Path.Combine(Path.GetTempPath(), "quararia-world-" + Guid.NewGuid().ToString("N") + ".json");
+            File.WriteAllText(worldFile, world.ToJsonString());
+            using (new ApiServer(("QUARARIA_WORLD", worldFile), ("B2C__NewPhoneNumber", "+447700900999")))
+            using (var phone = new PhoneSession())
+            {
+                phone.SignIn();
+                var screen = phone.Send("tap SettingsPage");
+                Assert.DoesNotContain("Reset password", screen);
+                Assert.Contains("page: SettingsPage", phone.Send("tap Change phone number"));
+                // The number the server stored, as its answer put it in the cached user.
+                Assert.Contains("+447700900999", File.ReadAllText(Path.Combine(phone.AppData, "Akavache.UserAccount.json")));
+            }
+            File.Delete(worldFile);
         }
 
         #endregion

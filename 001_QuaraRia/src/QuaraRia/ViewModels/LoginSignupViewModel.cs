@@ -176,6 +176,7 @@ namespace QuaraRia.ViewModels
             await Authentication.UpdateUserInCache(_logonResult.User);
 
             App.CurrentUserId = _logonResult.User?.Id;
+            App.IsMobileUser = string.IsNullOrEmpty(_logonResult.User?.EmailAddress) && !string.IsNullOrEmpty(_logonResult.User?.PhoneNumber);
 
             // Store site list
             if (_logonResult.Sites != null)

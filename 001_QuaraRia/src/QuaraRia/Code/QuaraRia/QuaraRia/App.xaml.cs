@@ -574,6 +574,7 @@ namespace QuaraRia
 
                 //If we have a user in the cache then we can navigate to the main page
                 var currentUser = await Authentication.GetUserFromCache();
+                IsMobileUser = string.IsNullOrEmpty(currentUser.EmailAddress) && !string.IsNullOrEmpty(currentUser.PhoneNumber);
 
                 await Analytics.SetEnabledAsync(currentUser.AgreedToLogging);
                 await Crashes.SetEnabledAsync(currentUser.AgreedToLogging);
