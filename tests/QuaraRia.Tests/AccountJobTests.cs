@@ -201,9 +201,7 @@ namespace QuaraRia.Tests
                 Assert.Contains("entry: \"Ireland\" (Country)", phone.Send("tap OK"));
                 Assert.Contains("page: SettingsPage", phone.Send("tap itemDone"));
 
-                phone.Send("tap btnSignOut");
-                phone.Send("tap Sign out");
-                phone.Send("tap Sign in");
+                SignOutAndIn(phone);
                 Assert.Contains("label #lblUsersName: Jo Morgan", phone.Send("tap SettingsPage"));
                 Assert.Contains("entry: \"Ireland\" (Country)", phone.Send("tap Edit profile"));
             }
@@ -244,14 +242,22 @@ namespace QuaraRia.Tests
                 Assert.Contains("checkbox #chkAgreedToMarketing: [x]", phone.Send("tap chkAgreedToMarketing"));
                 Assert.Contains("page: SettingsPage", phone.Send("tap Back"));
 
-                phone.Send("tap btnSignOut");
-                phone.Send("tap Sign out");
-                phone.Send("tap Sign in");
+                SignOutAndIn(phone);
                 phone.Send("tap SettingsPage");
                 Assert.Contains("checkbox #chkAgreedToMarketing: [x]", phone.Send("tap Privacy and terms"));
             }
         }
 
         #endregion
+
+        /// <summary>
+        /// Signs out from Settings and in again (country and terms known): the user the server holds.
+        /// </summary>
+        private static void SignOutAndIn(PhoneSession phone)
+        {
+            phone.Send("tap btnSignOut");
+            phone.Send("tap Sign out");
+            phone.Send("tap Sign in");
+        }
     }
 }
