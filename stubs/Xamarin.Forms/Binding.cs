@@ -232,8 +232,7 @@ namespace Xamarin.Forms
             for (var i = 0; i < values.Length; i++)
             {
                 var (binding, observer) = _parts[i];
-                observer.TryGetValue(out values[i]);
-                if (binding.Converter != null)
+                if (observer.TryGetValue(out values[i]) && binding.Converter != null)
                 {
                     values[i] = binding.Converter.Convert(values[i], typeof(object), binding.ConverterParameter, CultureInfo.CurrentUICulture);
                 }
