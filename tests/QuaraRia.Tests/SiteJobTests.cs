@@ -253,14 +253,14 @@ namespace QuaraRia.Tests
                 OpenUsers(phone);
                 Invite(phone);
                 Assert.Contains("remove sam.taylor@example.com's access to Home?", phone.Send("tap Delete"));
-                phone.Send("tap btnRemoveAccess");
+                phone.Send("tap Remove site access");
                 Assert.DoesNotContain(Sam, phone.Send("tap lstUsers"));
 
                 using (var sam = InviteAndAccept(phone))
                 {
                     Assert.Contains("row: Sam Taylor | sam.taylor@example.com | User | Delete", phone.Send("tap lstUsers"));
                     Assert.Contains("remove Sam Taylor's access to Home?", phone.Send("tap Delete"));
-                    phone.Send("tap btnRemoveAccess");
+                    phone.Send("tap Remove site access");
                     Assert.DoesNotContain("Sam Taylor", phone.Send("tap lstUsers"));
 
                     var screen = sam.Restart();
