@@ -89,7 +89,7 @@ namespace QuaraRia.Example
         }
 
         /// <summary>
-        /// Carries out one line: tap, type, back, wait, show or quit; waits until the app is idle and returns
+        /// Carries out one line: tap, type, swipe, back, wait, show or quit; waits until the app is idle and returns
         /// the screen.
         /// </summary>
         public string Send(string line)
@@ -124,6 +124,9 @@ namespace QuaraRia.Example
                     break;
                 case "type":
                     Act(() => Example.Screen.Type(Application.Current, argument));
+                    break;
+                case "swipe":
+                    Act(() => Example.Screen.Swipe(Application.Current, argument));
                     break;
                 default:
                     Output.WriteLine("? unknown command: " + parts[0]);

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Rg.Plugins.Popup.Services;
+using Syncfusion.SfCarousel.XForms;
 using Syncfusion.SfPicker.XForms;
 using Syncfusion.SfPullToRefresh.XForms;
 using Syncfusion.XForms.Buttons;
@@ -121,6 +122,8 @@ namespace QuaraRia.Example
                     return Line("picker", picker, string.Join(" | ", Items(picker).Select(i => i.Item == picker.SelectedItem ? "[" + i.Text + "]" : i.Text)));
                 case Cell cell:
                     return Line("row", cell, string.Join(" | ", Texts(cell)));
+                case SfCarousel carousel:
+                    return Line("carousel", carousel, string.Empty);
                 case SfPullToRefresh puller:
                     return Line("pull-to-refresh", puller, puller.IsRefreshing ? "refreshing" : string.Empty);
                 case ListView list when list.IsPullToRefreshEnabled:
@@ -221,11 +224,14 @@ namespace QuaraRia.Example
                     return null;
                 }
             }
-            var target = named
-                ?? elements.FirstOrDefault(e => OwnText(e) == key)
-                ?? elements.FirstOrDefault(e => AutomationProperties.GetName(e) == key)
-                ?? elements.FirstOrDefault(e => string.Equals(OwnText(e), key, StringComparison.OrdinalIgnoreCase));
-            switch (target)
+            var found = new[]
+            {
+                named,
+                elements.FirstOrDefault(e => OwnText(e) == key),
+                elements.FirstOrDefault(e => AutomationProperties.GetName(e) == key),
+                elements.FirstOrDefault(e => string.Equals(OwnText(e), key, StringComparison.OrdinalIgnoreCase)),
+            }.Where(e => e != null).Distinct().ToList();
+            switch (found.FirstOrDefault())
             {
                 case null:
                     return "nothing on the screen is " + key;
@@ -240,24 +246,60 @@ namespace QuaraRia.Example
                     span.GestureRecognizers.OfType<TapGestureRecognizer>().ToList().ForEach(g => g.SendTapped((View)span.Parent.Parent));
                     return null;
             }
+            // A text that takes no tap (a caption under an icon) passes the tap on to the next element the key names.
+            var touched = found.Select(Touchable).FirstOrDefault(e => e != null);
+            if (touched == null)
+            {
+                return key + " takes no tap";
+            }
+            if (touched is VisualElement { IsEnabled: false })
+            {
+                return key + " is disabled";
+            }
+            Touch(touched);
+            return null;
+        }
+
+        /// <summary>
+        /// The element that takes a touch on the given one: itself, what lies beneath it or what holds it; or null.
+        /// </summary>
+        private static Element Touchable(Element target)
+        {
             for (var element = target; element != null && !(element is Page); element = element.Parent)
             {
                 var beneath = element.Parent is Grid grid ? grid.Children.TakeWhile(c => c != element).Reverse().Where(c => c.IsVisible && Overlap(c, element)) : Enumerable.Empty<View>();
                 foreach (var candidate in new[] { element }.Concat(beneath))
                 {
-                    if (!Takes(candidate) || (candidate is VisualElement visual && visual.InputTransparent))
+                    if (Takes(candidate) && !(candidate is VisualElement visual && visual.InputTransparent))
                     {
-                        continue;
+                        return candidate;
                     }
-                    if (candidate is VisualElement { IsEnabled: false })
-                    {
-                        return key + " is disabled";
-                    }
-                    Touch(candidate);
-                    return null;
                 }
             }
-            return key + " takes no tap";
+            return null;
+        }
+
+        /// <summary>
+        /// Swipes the carousel the argument names (AutomationId or x:Name, then left or right): a swipe to the left
+        /// brings the next item, to the right the previous one.
+        /// </summary>
+        public static string Swipe(Application app, string argument)
+        {
+            var parts = argument.Split(' ');
+            var carousel = Elements(Inner(Visible(app), new List<string>())).OfType<SfCarousel>().FirstOrDefault(c => Key(c) == parts[0]);
+            if (carousel == null || parts.Length != 2 || (parts[1] != "left" && parts[1] != "right"))
+            {
+                return "swipe takes a carousel on the screen and left or right";
+            }
+            if (parts[1] == "left")
+            {
+                carousel.MoveNext();
+            }
+            else
+            {
+                carousel.MovePrevious();
+            }
+            return null;
         }
 
         /// <summary>

@@ -266,12 +266,15 @@ namespace Prism.Navigation
         }
 
         /// <summary>
-        /// Keeps IActiveAware.IsActive of each tab (and its view model) true for the selected tab only.
+        /// Keeps IActiveAware.IsActive of each tab (and its view model) true for the selected tab only, and only while
+        /// the tabbed page is shown (a page pushed over it makes the tab inactive until it appears again).
         /// </summary>
         private static void TrackActiveTab(TabbedPage tabs)
         {
             var active = tabs.CurrentPage;
             tabs.Children.ToList().ForEach(c => PageUtilities.Invoke<IActiveAware>(c, a => a.IsActive = c == active));
+            tabs.Appearing += (s, e) => PageUtilities.Invoke<IActiveAware>(tabs.CurrentPage, a => a.IsActive = true);
+            tabs.Disappearing += (s, e) => PageUtilities.Invoke<IActiveAware>(tabs.CurrentPage, a => a.IsActive = false);
             tabs.CurrentPageChanged += (s, e) =>
             {
                 if (active != null)
