@@ -199,9 +199,10 @@ namespace QuaraRia.Example
 
         /// <summary>
         /// Taps what the key names: a tab, a picker's item, or an element (by AutomationId or x:Name, by its text,
-        /// or by its accessibility name). The touch goes to the element or, when it does not take touches, to what
-        /// lies beneath it (in the same grid cell) or holds it: gesture recognizers, a button's click, a switch, a
-        /// list row; a pull-to-refresh named itself is pulled. Returns what went wrong, or null.
+        /// or by its accessibility name). The touch goes to what lies on top of the element (in the same grid cell),
+        /// to the element or, when they do not take touches, to what lies beneath it or holds it: gesture recognizers,
+        /// a button's click, a switch, a list row; a pull-to-refresh named itself is pulled. Returns what went wrong,
+        /// or null.
         /// </summary>
         public static string Tap(Application app, string key)
         {
@@ -224,13 +225,11 @@ namespace QuaraRia.Example
                     return null;
                 }
             }
-            var found = new[]
-            {
-                named,
-                elements.FirstOrDefault(e => OwnText(e) == key),
-                elements.FirstOrDefault(e => AutomationProperties.GetName(e) == key),
-                elements.FirstOrDefault(e => string.Equals(OwnText(e), key, StringComparison.OrdinalIgnoreCase)),
-            }.Where(e => e != null).Distinct().ToList();
+            var found = new[] { named }.Where(e => e != null)
+                .Concat(elements.Where(e => OwnText(e) == key))
+                .Concat(elements.Where(e => AutomationProperties.GetName(e) == key))
+                .Concat(elements.Where(e => string.Equals(OwnText(e), key, StringComparison.OrdinalIgnoreCase)))
+                .Distinct().ToList();
             switch (found.FirstOrDefault())
             {
                 case null:
@@ -246,7 +245,7 @@ namespace QuaraRia.Example
                     span.GestureRecognizers.OfType<TapGestureRecognizer>().ToList().ForEach(g => g.SendTapped((View)span.Parent.Parent));
                     return null;
             }
-            // A text that takes no tap (a caption under an icon) passes the tap on to the next element the key names.
+            // A text that takes no tap (a title, a caption under an icon) passes the tap on to the next element the key names.
             var touched = found.Select(Touchable).FirstOrDefault(e => e != null);
             if (touched == null)
             {
@@ -261,14 +260,15 @@ namespace QuaraRia.Example
         }
 
         /// <summary>
-        /// The element that takes a touch on the given one: itself, what lies beneath it or what holds it; or null.
+        /// The element that takes a touch on the given one: what lies on top of it (later in the same grid cell),
+        /// itself, what lies beneath it or what holds it; or null.
         /// </summary>
         private static Element Touchable(Element target)
         {
             for (var element = target; element != null && !(element is Page); element = element.Parent)
             {
-                var beneath = element.Parent is Grid grid ? grid.Children.TakeWhile(c => c != element).Reverse().Where(c => c.IsVisible && Overlap(c, element)) : Enumerable.Empty<View>();
-                foreach (var candidate in new[] { element }.Concat(beneath))
+                var cell = element.Parent is Grid grid ? grid.Children.Where(c => c == element || (c.IsVisible && Overlap(c, element))).Reverse().ToList() : new List<View>();
+                foreach (var candidate in cell.Count == 0 ? new[] { element } : cell.Cast<Element>())
                 {
                     if (Takes(candidate) && !(candidate is VisualElement visual && visual.InputTransparent))
                     {
