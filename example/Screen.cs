@@ -119,7 +119,7 @@ namespace QuaraRia.Example
                 case SfButton button:
                     return Line("button", button, string.Join(" ", Texts(button)));
                 case SfPicker picker:
-                    return Line("picker", picker, string.Join(" | ", Items(picker).Select(i => i.Item == picker.SelectedItem ? "[" + i.Text + "]" : i.Text)));
+                    return Line("picker", picker, string.Join(" | ", Items(picker).Select(i => Equals(i.Item, picker.SelectedItem) ? "[" + i.Text + "]" : i.Text)));
                 case Cell cell:
                     return Line("row", cell, string.Join(" | ", Texts(cell)));
                 case SfCarousel carousel:
