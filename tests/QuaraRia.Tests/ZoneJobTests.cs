@@ -20,12 +20,8 @@ namespace QuaraRia.Tests
         [Fact]
         public void SiteWideModeSetsEveryZoneAndScheduleReturnsThemToTheirSchedule()
         {
-            using (new ApiServer())
-            using (var phone = new PhoneSession())
+            WithSite(phone =>
             {
-                AddSite(phone);
-                AddZone(phone, "Kitchen");
-                AddZone(phone, "Bedroom");
                 AddAppliance(phone, "Kitchen");
 
                 Do(phone, "tap btnSiteModeEco", "popup: DialogOverride");
@@ -34,17 +30,14 @@ namespace QuaraRia.Tests
 
                 Do(phone, "tap btnSiteModeSchedule", "row: Kitchen | 21°C | Comfort");
                 Assert.All(Zones(phone).AsArray(), z => Assert.Equal(0, (int)z["DirectZoneSetting"]["CurrentMode"]));
-            }
+            }, "Kitchen", "Bedroom");
         }
 
         [Fact]
         public void ZoneModeOverrideFromTheZoneTileAndFromTheZonePage()
         {
-            using (new ApiServer())
-            using (var phone = new PhoneSession())
+            WithSite(phone =>
             {
-                AddSite(phone);
-                AddZone(phone, "Kitchen");
                 AddAppliance(phone, "Kitchen");
 
                 Do(phone, "tap lblZoneMode", "lblModeTitle: Switch mode");
@@ -61,17 +54,14 @@ namespace QuaraRia.Tests
                 Do(phone, "tap btnConfirm", "lblOverrideUntil: Continuous");
                 Assert.Contains("lblPageSubtitle: Select the eco temperature", phone.Screen);
                 Assert.Equal(8, (int)Zones(phone)[0]["DirectZoneSetting"]["CurrentMode"]);
-            }
+            }, "Kitchen");
         }
 
         [Fact]
         public void AnOverrideEndingInThePastIsRefused()
         {
-            using (new ApiServer())
-            using (var phone = new PhoneSession())
+            WithSite(phone =>
             {
-                AddSite(phone);
-                AddZone(phone, "Kitchen");
                 Do(phone, "tap Kitchen", "page: ZoneOverviewPage");
                 Do(phone, "tap btnModeComfort", "popup: DialogOverride");
                 Do(phone, "tap btnDuration", "popup: CommonContextDialog");
@@ -85,17 +75,14 @@ namespace QuaraRia.Tests
                 Do(phone, "tap OK", "lblSelectedTime: 00:00");
                 Do(phone, "tap btnConfirm", "The end date must be in the future.");
                 Assert.Equal(0, (int)Zones(phone)[0]["DirectZoneSetting"]["CurrentMode"]);
-            }
+            }, "Kitchen");
         }
 
         [Fact]
         public void ComfortTemperatureOnTheZonePageAndEcoTemperatureInTheZoneSettings()
         {
-            using (new ApiServer())
-            using (var phone = new PhoneSession())
+            WithSite(phone =>
             {
-                AddSite(phone);
-                AddZone(phone, "Kitchen");
                 Do(phone, "tap Kitchen", "lblCurrentModeTemp: 21");
                 Do(phone, "tap lblCurrentModeTemp", "btnSetTemperature");
                 Do(phone, "tap btnIncreaseTemperature", "label: 22");
@@ -110,76 +97,62 @@ namespace QuaraRia.Tests
                 var setting = Zones(phone)[0]["DirectZoneSetting"];
                 Assert.Equal(23, (int)setting["ComfortTemp"]);
                 Assert.Equal(18, (int)setting["EcoTemp"]);
-            }
+            }, "Kitchen");
         }
 
         [Fact]
         public void ChildLockLocksTheZone()
         {
-            using (new ApiServer())
-            using (var phone = new PhoneSession())
+            WithSite(phone =>
             {
-                AddSite(phone);
-                AddZone(phone, "Kitchen");
                 Do(phone, "tap Kitchen", "switch #toggle_Lock: off");
                 Do(phone, "tap toggle_Lock", "switch #toggle_Lock: on");
-                Until(phone, () => (int)Zones(phone)[0]["DirectZoneSetting"]["LockStatus"] == 1);
-            }
+                Until(phone, () => (int)Zones(phone)[0]["DirectZoneSetting"]["LockStatus"] == 1, "the lock on the server");
+            }, "Kitchen");
         }
 
         [Fact]
         public void AnotherScheduleForTheZone()
         {
-            using (new ApiServer())
-            using (var phone = new PhoneSession())
+            WithSite(phone =>
             {
-                AddSite(phone);
-                AddZone(phone, "Kitchen");
                 Do(phone, "tap Kitchen", "lblScheduleName: 24h comfort");
                 Do(phone, "tap btnChangeSchedule", "row: 24h away");
                 Do(phone, "tap 24h away", "lblScheduleName: 24h away");
                 Assert.Equal("d29c9a5c-2de5-42bb-b977-ad8418d6317b", (string)Zones(phone)[0]["DirectZoneSetting"]["ScheduleId"]);
-            }
+            }, "Kitchen");
         }
 
         [Fact]
         public void AddingAZoneShowsItOnTheSiteOverview()
         {
-            using (new ApiServer())
-            using (var phone = new PhoneSession())
+            WithSite(phone =>
             {
-                AddSite(phone);
-                AddZone(phone, "Kitchen");
                 var zone = Zones(phone).AsArray().Single();
                 Assert.Equal("Kitchen", (string)zone["ZoneName"]);
                 Assert.Equal(2, (int)zone["PredefinedZoneId"]);
                 Assert.Equal("ic_sofa", (string)zone["Icon"]);
-            }
+            }, "Kitchen");
         }
 
         [Fact]
         public void AZoneNeedsANameAndClosingAsksFirst()
         {
-            using (new ApiServer())
-            using (var phone = new PhoneSession())
+            WithSite(phone =>
             {
-                AddSite(phone);
                 OpenAddZone(phone);
                 Do(phone, "tap btnNext", "page: AddZone");
                 Do(phone, "tap btnClose", "Are you sure you want to cancel?");
                 Do(phone, "tap YES", "label: NO ZONES");
                 Assert.Empty(Zones(phone).AsArray());
-            }
+            });
         }
 
         [Fact]
         public void RenamingAZoneGivesItAnotherPredefinedName()
         {
-            using (new ApiServer())
-            using (var phone = new PhoneSession())
+            WithSite(phone =>
             {
-                AddSite(phone);
-                AddZone(phone, "Kitchen");
                 Do(phone, "tap Kitchen", "page: ZoneOverviewPage");
                 Do(phone, "tap btnZoneSettings", "page: ZoneSettingsPage");
                 Do(phone, "tap btnRenameZone", "label: Rename zone");
@@ -189,18 +162,14 @@ namespace QuaraRia.Tests
                 Do(phone, "tap btnNext", "page: ZoneSettingsPage");
                 Assert.Contains("lblZoneName: Office", phone.Screen);
                 Assert.Equal("Office", (string)Zones(phone)[0]["ZoneName"]);
-            }
+            }, "Kitchen");
         }
 
         [Fact]
         public void DeletingAZoneMovesItsAppliancesOrDeletesThem()
         {
-            using (new ApiServer())
-            using (var phone = new PhoneSession())
+            WithSite(phone =>
             {
-                AddSite(phone);
-                AddZone(phone, "Kitchen");
-                AddZone(phone, "Bedroom");
                 AddAppliance(phone, "Kitchen");
 
                 DeleteZone(phone, "Kitchen", "Move to another zone");
@@ -212,7 +181,7 @@ namespace QuaraRia.Tests
                 DeleteZone(phone, "Bedroom", "Delete the appliance");
                 Do(phone, "show", "label: NO ZONES");
                 Assert.Empty(Zones(phone).AsArray());
-            }
+            }, "Kitchen", "Bedroom");
         }
 
         [Fact]
@@ -267,17 +236,45 @@ namespace QuaraRia.Tests
         #region Helpers
 
         /// <summary>
-        /// Sends a screen line and waits until the screen shows what is expected (a slow step may answer early).
+        /// Sends a screen line and waits until the screen shows one of the expected texts (a slow step may answer
+        /// early).
         /// </summary>
-        private static string Do(PhoneSession phone, string line, string expected)
+        private static string Do(PhoneSession phone, string line, params string[] expected)
         {
-            var screen = phone.Send(line);
-            for (var waited = 0; !screen.Contains(expected) && waited < 40; waited++)
+            phone.Send(line);
+            Until(phone, () => expected.Any(phone.Screen.Contains), "\"" + string.Join("\" or \"", expected) + "\" after \"" + line + "\"");
+            return phone.Screen;
+        }
+
+        /// <summary>
+        /// Lets the phone run until the condition holds (a screen, or what a step sent in the background reaching the
+        /// server), for at most 20 s.
+        /// </summary>
+        private static void Until(PhoneSession phone, Func<bool> done, string what)
+        {
+            for (var waited = 0; !done() && waited < 40; waited++)
             {
-                screen = phone.Send("wait 0.5");
+                phone.Send("wait 0.5");
             }
-            Assert.True(screen.Contains(expected), "Expected \"" + expected + "\" after \"" + line + "\":\n" + phone.Log);
-            return screen;
+            Assert.True(done(), "Waited in vain for " + what + ":\n" + phone.Log);
+        }
+
+        /// <summary>
+        /// Runs a job on a fresh server and phone, the user signed in, with the site "Home" and the zones given added
+        /// through the screen.
+        /// </summary>
+        private static void WithSite(Action<PhoneSession> job, params string[] zones)
+        {
+            using (new ApiServer())
+            using (var phone = new PhoneSession())
+            {
+                AddSite(phone);
+                foreach (var zone in zones)
+                {
+                    AddZone(phone, zone);
+                }
+                job(phone);
+            }
         }
 
         /// <summary>
@@ -315,21 +312,10 @@ namespace QuaraRia.Tests
         private static void OpenAddZone(PhoneSession phone)
         {
             Do(phone, "tap btnAddZoneOrProduct", "page: AddZoneAppliance");
-            if (Do(phone, "tap Zone", "Zone name picker|InfoCardPage".Split('|')).Contains("InfoCardPage"))
+            if (Do(phone, "tap Zone", "Zone name picker", "InfoCardPage").Contains("InfoCardPage"))
             {
                 Do(phone, "tap DONE", "Zone name picker");
             }
-        }
-
-        private static string Do(PhoneSession phone, string line, string[] expected)
-        {
-            var screen = phone.Send(line);
-            for (var waited = 0; !expected.Any(screen.Contains) && waited < 40; waited++)
-            {
-                screen = phone.Send("wait 0.5");
-            }
-            Assert.True(expected.Any(screen.Contains), "Expected \"" + string.Join("\" or \"", expected) + "\" after \"" + line + "\":\n" + phone.Log);
-            return screen;
         }
 
         /// <summary>
@@ -342,18 +328,6 @@ namespace QuaraRia.Tests
             Do(phone, "tap btnDeleteZone", "Are you sure you want to delete this zone?");
             Do(phone, "tap Delete zone", answer);
             phone.Send("tap " + answer);
-        }
-
-        /// <summary>
-        /// Waits until the server shows what a step sent in the background.
-        /// </summary>
-        private static void Until(PhoneSession phone, Func<bool> done)
-        {
-            for (var waited = 0; !done() && waited < 40; waited++)
-            {
-                phone.Send("wait 0.5");
-            }
-            Assert.True(done(), phone.Log);
         }
 
         /// <summary>
