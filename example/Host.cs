@@ -89,9 +89,9 @@ namespace QuaraRia.Example
         }
 
         /// <summary>
-        /// Carries out one line: tap, type, back, wait, show, network (off/on: the phone loses or gets its connection),
-        /// push (a push message arrives: key=value pairs separated by ';'), notification (the user taps the newest
-        /// notification in the shade) or quit; waits until the app is idle and returns the screen.
+        /// Carries out one line: tap, type, swipe, back, wait, show, network (off/on: the phone loses or gets its
+        /// connection), push (a push message arrives: key=value pairs separated by ';'), notification (the user taps the
+        /// newest notification in the shade) or quit; waits until the app is idle and returns the screen.
         /// </summary>
         public string Send(string line)
         {
@@ -134,6 +134,9 @@ namespace QuaraRia.Example
                     break;
                 case "type":
                     Act(() => Example.Screen.Type(Application.Current, argument));
+                    break;
+                case "swipe":
+                    Act(() => Example.Screen.Swipe(Application.Current, argument));
                     break;
                 default:
                     Output.WriteLine("? unknown command: " + parts[0]);

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Rg.Plugins.Popup.Services;
+using Syncfusion.SfCarousel.XForms;
 using Syncfusion.SfPicker.XForms;
 using Syncfusion.SfPullToRefresh.XForms;
 using Syncfusion.XForms.Buttons;
@@ -126,9 +127,11 @@ namespace QuaraRia.Example
                 case SfButton button:
                     return Line("button", button, string.Join(" ", Texts(button)));
                 case SfPicker picker:
-                    return Line("picker", picker, string.Join(" | ", Items(picker).Select(i => i.Item == picker.SelectedItem ? "[" + i.Text + "]" : i.Text)));
+                    return Line("picker", picker, string.Join(" | ", Items(picker).Select(i => Equals(i.Item, picker.SelectedItem) ? "[" + i.Text + "]" : i.Text)));
                 case Cell cell:
                     return Line("row", cell, string.Join(" | ", Texts(cell)));
+                case SfCarousel carousel:
+                    return Line("carousel", carousel, string.Empty);
                 case SfPullToRefresh puller:
                     return Line("pull-to-refresh", puller, puller.IsRefreshing ? "refreshing" : string.Empty);
                 case ListView list when list.IsPullToRefreshEnabled:
@@ -204,9 +207,10 @@ namespace QuaraRia.Example
 
         /// <summary>
         /// Taps what the key names: a tab, a picker's item, or an element (by AutomationId or x:Name, by its text,
-        /// or by its accessibility name). The touch goes to the element or, when it does not take touches, to what
-        /// lies beneath it (in the same grid cell) or holds it: gesture recognizers, a button's click, a switch, a
-        /// list row; a pull-to-refresh named itself is pulled. Returns what went wrong, or null.
+        /// or by its accessibility name). The touch goes to what lies on top of the element (in the same grid cell),
+        /// to the element or, when they do not take touches, to what lies beneath it or holds it: gesture recognizers,
+        /// a button's click, a switch, a list row; a pull-to-refresh named itself is pulled. Returns what went wrong,
+        /// or null.
         /// </summary>
         public static string Tap(Application app, string key)
         {
@@ -229,13 +233,12 @@ namespace QuaraRia.Example
                     return null;
                 }
             }
-            // Of several elements showing the text (a dialog's title and its button), the one that takes the touch.
-            var shown = elements.Where(e => OwnText(e) == key).ToList();
-            var target = named
-                ?? shown.FirstOrDefault(e => Receiver(e) != null) ?? shown.FirstOrDefault()
-                ?? elements.FirstOrDefault(e => AutomationProperties.GetName(e) == key)
-                ?? elements.FirstOrDefault(e => string.Equals(OwnText(e), key, StringComparison.OrdinalIgnoreCase));
-            switch (target)
+            var found = new[] { named }.Where(e => e != null)
+                .Concat(elements.Where(e => OwnText(e) == key))
+                .Concat(elements.Where(e => AutomationProperties.GetName(e) == key))
+                .Concat(elements.Where(e => string.Equals(OwnText(e), key, StringComparison.OrdinalIgnoreCase)))
+                .Distinct().ToList();
+            switch (found.FirstOrDefault())
             {
                 case null:
                     return "nothing on the screen is " + key;
@@ -250,33 +253,59 @@ namespace QuaraRia.Example
                     span.GestureRecognizers.OfType<TapGestureRecognizer>().ToList().ForEach(g => g.SendTapped((View)span.Parent.Parent));
                     return null;
             }
-            var receiver = Receiver(target);
-            if (receiver == null)
+            // A text that takes no tap (a title, a caption under an icon) passes the tap on to the next element the key names.
+            var touched = found.Select(Touchable).FirstOrDefault(e => e != null);
+            if (touched == null)
             {
                 return key + " takes no tap";
             }
-            if (receiver is VisualElement { IsEnabled: false })
+            if (touched is VisualElement { IsEnabled: false })
             {
                 return key + " is disabled";
             }
-            Touch(receiver);
+            Touch(touched);
             return null;
         }
 
         /// <summary>
-        /// What a touch on the element reaches: the element, what lies beneath it (in the same grid cell) or what
-        /// holds it, the first that takes touches; null when none does.
+        /// The element that takes a touch on the given one: what lies on top of it (later in the same grid cell),
+        /// itself, what lies beneath it or what holds it; or null.
         /// </summary>
-        private static Element Receiver(Element target)
+        private static Element Touchable(Element target)
         {
             for (var element = target; element != null && !(element is Page); element = element.Parent)
             {
-                var beneath = element.Parent is Grid grid ? grid.Children.TakeWhile(c => c != element).Reverse().Where(c => c.IsVisible && Overlap(c, element)) : Enumerable.Empty<View>();
-                var candidate = new[] { element }.Concat(beneath).FirstOrDefault(c => Takes(c) && !(c is VisualElement visual && visual.InputTransparent));
-                if (candidate != null)
+                var cell = element.Parent is Grid grid ? grid.Children.Where(c => c == element || (c.IsVisible && Overlap(c, element))).Reverse().ToList() : new List<View>();
+                foreach (var candidate in cell.Count == 0 ? new[] { element } : cell.Cast<Element>())
                 {
-                    return candidate;
+                    if (Takes(candidate) && !(candidate is VisualElement visual && visual.InputTransparent))
+                    {
+                        return candidate;
+                    }
                 }
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Swipes the carousel the argument names (AutomationId or x:Name, then left or right): a swipe to the left
+        /// brings the next item, to the right the previous one.
+        /// </summary>
+        public static string Swipe(Application app, string argument)
+        {
+            var parts = argument.Split(' ');
+            var carousel = Elements(Inner(Visible(app), new List<string>())).OfType<SfCarousel>().FirstOrDefault(c => Key(c) == parts[0]);
+            if (carousel == null || parts.Length != 2 || (parts[1] != "left" && parts[1] != "right"))
+            {
+                return "swipe takes a carousel on the screen and left or right";
+            }
+            if (parts[1] == "left")
+            {
+                carousel.MoveNext();
+            }
+            else
+            {
+                carousel.MovePrevious();
             }
             return null;
         }
