@@ -60,6 +60,7 @@ namespace QuaraRia.Views
             }
 
             NavigationPage.SetHasNavigationBar(this, false);
+            lstSites.ItemTemplate = new DataTemplate(CreateSiteCell);
 
             progressbar = new SfCircularProgressBar()
             {
