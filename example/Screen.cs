@@ -198,13 +198,29 @@ namespace QuaraRia.Example
         /// Taps what the key names: a tab, a picker's item, or an element (by AutomationId or x:Name, by its text,
         /// or by its accessibility name). The touch goes to the element or, when it does not take touches, to what
         /// lies beneath it (in the same grid cell) or holds it: gesture recognizers, a button's click, a switch, a
-        /// list row; a pull-to-refresh named itself is pulled. Returns what went wrong, or null.
+        /// list row; a pull-to-refresh named itself is pulled; "&lt;name&gt; in row &lt;text&gt;" reaches a row's own button.
+        /// Returns what went wrong, or null.
         /// </summary>
         public static string Tap(Application app, string key)
         {
             var top = Visible(app);
             var page = Inner(top, new List<string>());
             var elements = Elements(page).ToList();
+            var inRow = key.LastIndexOf(" in row ", StringComparison.Ordinal);
+            if (inRow > 0)
+            {
+                // "<name> in row <text>": what takes touches itself inside the first list row showing the text (a row's
+                // own button, named like the row).
+                var name = key.Substring(0, inRow);
+                var row = elements.OfType<Cell>().FirstOrDefault(c => Texts(c).Contains(key.Substring(inRow + 8)));
+                var own = Elements(row).FirstOrDefault(e => Takes(e) && (Key(e) == name || AutomationProperties.GetName(e) == name || OwnText(e) == name));
+                if (own == null)
+                {
+                    return "nothing in that row is " + name;
+                }
+                Touch(own);
+                return null;
+            }
             var named = elements.FirstOrDefault(e => Key(e) == key);
             if (named == null)
             {
@@ -240,7 +256,9 @@ namespace QuaraRia.Example
                     span.GestureRecognizers.OfType<TapGestureRecognizer>().ToList().ForEach(g => g.SendTapped((View)span.Parent.Parent));
                     return null;
             }
-            for (var element = target; element != null && !(element is Page); element = element.Parent)
+            // A caption that takes no touch may name the icon button beside it by its accessible name: that one next.
+            var byName = elements.FirstOrDefault(e => e != target && AutomationProperties.GetName(e) == key);
+            foreach (var element in Holders(target).Concat(Holders(byName)))
             {
                 var beneath = element.Parent is Grid grid ? grid.Children.TakeWhile(c => c != element).Reverse().Where(c => c.IsVisible && Overlap(c, element)) : Enumerable.Empty<View>();
                 foreach (var candidate in new[] { element }.Concat(beneath))
@@ -275,6 +293,17 @@ namespace QuaraRia.Example
             }
             match.Input.Text = argument.Length > match.Key.Length ? argument.Substring(match.Key.Length + 1) : string.Empty;
             return null;
+        }
+
+        /// <summary>
+        /// The element and what holds it, up to the page.
+        /// </summary>
+        private static IEnumerable<Element> Holders(Element element)
+        {
+            for (; element != null && !(element is Page); element = element.Parent)
+            {
+                yield return element;
+            }
         }
 
         private static IEnumerable<(MultiPage<Page> Owner, Page Tab)> Tabs(Page page)

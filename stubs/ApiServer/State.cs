@@ -70,7 +70,7 @@ namespace ApiServer
 
         private static void AddDefault(Guid id, string name, short mode)
         {
-            var schedule = new DirectSchedule { Id = id, ScheduleName = name, ScheduleDescription = name, IsDefault = true, IsReadOnly = true };
+            var schedule = new DirectSchedule { Id = id, ScheduleName = name, ScheduleDescription = name, IsDefault = true };
             for (short day = 0; day < 7; day++)
             {
                 schedule.DirectSchedulePeriods.Add(new DirectSchedulePeriod { ScheduleId = id, DayOfWeek = day, StartTime = 0, Mode = mode });

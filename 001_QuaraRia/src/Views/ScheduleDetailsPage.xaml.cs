@@ -13,6 +13,7 @@ namespace QuaraRia.Views
         {
             this.InitializeComponent();
             NavigationPage.SetHasNavigationBar(this, false);
+            lstPeriods.ItemTemplate = new DataTemplate(new PeriodCellTemplate(this).LoadDataTemplate);
         }
 
         protected override bool OnBackButtonPressed()
