@@ -102,7 +102,8 @@ namespace QuaraRia.Tests
                 Assert.Contains("label #lblTitle: Work days\nlabel: MON\nrow\nrow\nlabel: TUE\nrow\nlabel: WED", screen);
                 phone.Send("tap Close");
 
-                phone.Send("tap Save");
+                Assert.Contains("Unsaved changes", phone.Send("tap btnBack"));
+                phone.Send("tap Save changes");
                 phone.Send("tap pullToRefresh");
                 screen = phone.Send("tap Work days");
                 Assert.Contains("row: 00:00 | Comfort\nrow: 08:00 | Eco | 16h", screen);
