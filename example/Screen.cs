@@ -72,7 +72,7 @@ namespace QuaraRia.Example
 
         /// <summary>
         /// The page shown inside navigation and tabbed pages; each tabbed page adds a "tabs:" line, the current tab
-        /// in brackets.
+        /// in brackets, a tab with the unread-notifications badge followed by "(badge)".
         /// </summary>
         private static Page Inner(Page page, List<string> lines)
         {
@@ -84,7 +84,7 @@ namespace QuaraRia.Example
                 }
                 else if (page is MultiPage<Page> tabs)
                 {
-                    lines.Add("tabs: " + string.Join(" | ", tabs.Children.Select(t => t == tabs.CurrentPage ? "[" + TabTitle(t) + "]" : TabTitle(t))));
+                    lines.Add("tabs: " + string.Join(" | ", tabs.Children.Select((t, i) => (t == tabs.CurrentPage ? "[" + TabTitle(t) + "]" : TabTitle(t)) + Badge(tabs, i))));
                     page = tabs.CurrentPage;
                 }
                 else
@@ -92,6 +92,14 @@ namespace QuaraRia.Example
                     return page;
                 }
             }
+        }
+
+        /// <summary>
+        /// The dot the bottom bar's renderer puts on the tab that carries the unread-notifications badge.
+        /// </summary>
+        private static string Badge(MultiPage<Page> tabs, int index)
+        {
+            return tabs is QuaraRia.Controls.BottomTabbedPage bar && bar.HasUnreadNotifications && index == bar.TabIndexForNotificationIcon ? " (badge)" : string.Empty;
         }
 
         private static string TabTitle(Page tab)
@@ -237,8 +245,10 @@ namespace QuaraRia.Example
                     return null;
                 }
             }
+            // Of several elements showing the text (a dialog's title and its button), the one that takes the touch.
+            var shown = elements.Where(e => OwnText(e) == key).ToList();
             var target = named
-                ?? elements.FirstOrDefault(e => OwnText(e) == key)
+                ?? shown.FirstOrDefault(e => Receiver(e) != null) ?? shown.FirstOrDefault()
                 ?? elements.FirstOrDefault(e => AutomationProperties.GetName(e) == key)
                 ?? elements.FirstOrDefault(e => string.Equals(OwnText(e), key, StringComparison.OrdinalIgnoreCase));
             switch (target)
@@ -257,25 +267,35 @@ namespace QuaraRia.Example
                     return null;
             }
             // A caption that takes no touch may name the icon button beside it by its accessible name: that one next.
-            var byName = elements.FirstOrDefault(e => e != target && AutomationProperties.GetName(e) == key);
-            foreach (var element in Holders(target).Concat(Holders(byName)))
+            var receiver = Receiver(target) ?? Receiver(elements.FirstOrDefault(e => e != target && AutomationProperties.GetName(e) == key));
+            if (receiver == null)
+            {
+                return key + " takes no tap";
+            }
+            if (receiver is VisualElement { IsEnabled: false })
+            {
+                return key + " is disabled";
+            }
+            Touch(receiver);
+            return null;
+        }
+
+        /// <summary>
+        /// What a touch on the element reaches: the element, what lies beneath it (in the same grid cell) or what
+        /// holds it, the first that takes touches; null when none does.
+        /// </summary>
+        private static Element Receiver(Element target)
+        {
+            for (var element = target; element != null && !(element is Page); element = element.Parent)
             {
                 var beneath = element.Parent is Grid grid ? grid.Children.TakeWhile(c => c != element).Reverse().Where(c => c.IsVisible && Overlap(c, element)) : Enumerable.Empty<View>();
-                foreach (var candidate in new[] { element }.Concat(beneath))
+                var candidate = new[] { element }.Concat(beneath).FirstOrDefault(c => Takes(c) && !(c is VisualElement visual && visual.InputTransparent));
+                if (candidate != null)
                 {
-                    if (!Takes(candidate) || (candidate is VisualElement visual && visual.InputTransparent))
-                    {
-                        continue;
-                    }
-                    if (candidate is VisualElement { IsEnabled: false })
-                    {
-                        return key + " is disabled";
-                    }
-                    Touch(candidate);
-                    return null;
+                    return candidate;
                 }
             }
-            return key + " takes no tap";
+            return null;
         }
 
         /// <summary>
@@ -293,17 +313,6 @@ namespace QuaraRia.Example
             }
             match.Input.Text = argument.Length > match.Key.Length ? argument.Substring(match.Key.Length + 1) : string.Empty;
             return null;
-        }
-
-        /// <summary>
-        /// The element and what holds it, up to the page.
-        /// </summary>
-        private static IEnumerable<Element> Holders(Element element)
-        {
-            for (; element != null && !(element is Page); element = element.Parent)
-            {
-                yield return element;
-            }
         }
 
         private static IEnumerable<(MultiPage<Page> Owner, Page Tab)> Tabs(Page page)
