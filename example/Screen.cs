@@ -209,14 +209,29 @@ namespace QuaraRia.Example
         /// Taps what the key names: a tab, a picker's item, or an element (by AutomationId or x:Name, by its text,
         /// or by its accessibility name). The touch goes to what lies on top of the element (in the same grid cell),
         /// to the element or, when they do not take touches, to what lies beneath it or holds it: gesture recognizers,
-        /// a button's click, a switch, a list row; a pull-to-refresh named itself is pulled. Returns what went wrong,
-        /// or null.
+        /// a button's click, a switch, a list row; a pull-to-refresh named itself is pulled; "&lt;name&gt; in row &lt;text&gt;" reaches a row's own
+        /// button. Returns what went wrong, or null.
         /// </summary>
         public static string Tap(Application app, string key)
         {
             var top = Visible(app);
             var page = Inner(top, new List<string>());
             var elements = Elements(page).ToList();
+            var inRow = key.LastIndexOf(" in row ", StringComparison.Ordinal);
+            if (inRow > 0)
+            {
+                // "<name> in row <text>": what takes touches itself inside the first list row showing the text (a row's
+                // own button, named like the row).
+                var name = key.Substring(0, inRow);
+                var row = elements.OfType<Cell>().FirstOrDefault(c => Texts(c).Contains(key.Substring(inRow + 8)));
+                var own = Elements(row).FirstOrDefault(e => Takes(e) && (Key(e) == name || AutomationProperties.GetName(e) == name || OwnText(e) == name));
+                if (own == null)
+                {
+                    return "nothing in that row is " + name;
+                }
+                Touch(own);
+                return null;
+            }
             var named = elements.FirstOrDefault(e => Key(e) == key);
             if (named == null)
             {
