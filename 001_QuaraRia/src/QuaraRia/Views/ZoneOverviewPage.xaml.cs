@@ -19,6 +19,7 @@ namespace QuaraRia.Views
         {
             InitializeComponent();
             NavigationPage.SetHasNavigationBar(this, false);
+            lstAppliances.ItemTemplate = new DataTemplate(new ApplianceCellTemplate(this).LoadDataTemplate);
             try
             {
                 ObservableCollection<SfCarouselItem> lstItems = new ObservableCollection<SfCarouselItem>();

@@ -475,8 +475,8 @@ namespace QuaraRia.ViewModels
                     "ExecuteNextCommand", nameof(AddEditApplianceBLEViewModel));
 
                 var connectiontype = _pageType == AddEditApplianceBLEPageType.EditAppliance
-                    ? ConnectToApplianceDialogType.EditAppliance
-                    : ConnectToApplianceDialogType.AddAppliance;
+                    ? ConnectToApplianceDialogType.BLEBondAndRead
+                    : ConnectToApplianceDialogType.BLEBonding;
 
                 var param = new NavigationParameters { { "connectToApplianceDialogType", connectiontype } };
                 await NavigationService.NavigateAsync("DialogConnectingToAppliance", param);
