@@ -19,7 +19,7 @@ namespace World
         /// <summary>0x5012 ConnectionStatus (ushort, little-endian): joined, registering with the cloud, joining (the connect command), not joined.</summary>
         public const ushort StatusConnected = 0, StatusActivating = 400, StatusConnecting = 2000, StatusNotConnected = 1;
 
-        private const ushort Ssid = 0x5001, Password = 0x5002, StaticIp = 0x5003, ProxyServer = 0x5008;
+        private const ushort Ssid = 0x5001, Password = 0x5002;
         private const ushort ConnectionStatus = 0x5012, ConnectionStatusString = 0x5013, ConnectionType = 0x5014;
         private const ushort DhcpStaticIp = 0x5015, DhcpManualProxy = 0x5016, VersionId = 0x2001;
 
@@ -117,7 +117,7 @@ namespace World
 
         /// <summary>
         /// Writes a characteristic (false when refused); writing 2000 to 0x5012 makes the appliance join the network
-        /// written to 0x5001/0x5002 and apply the static IP (0x5003) and proxy (0x5008) settings.
+        /// written to 0x5001/0x5002, with the static IP and proxy settings as their flags (0x5015, 0x5016) were written.
         /// </summary>
         public bool Write(ushort characteristic, byte[] value)
         {
@@ -133,8 +133,6 @@ namespace World
                     _joinStarted = DateTime.UtcNow;
                     JoinedSsid = null;
                     SetStatus(StatusConnecting, "Connecting");
-                    _values[DhcpStaticIp] = new[] { (byte)(_values[StaticIp].Length > 0 ? 1 : 0) };
-                    _values[DhcpManualProxy] = new[] { (byte)(_values[ProxyServer].Length > 0 ? 1 : 0) };
                 }
                 return true;
             }

@@ -126,6 +126,7 @@ namespace QuaraRia.Views
 
                 var frame = new Frame
                 {
+                    AutomationId = "btnApplianceOptions",
                     Style = transparentFrame,
                     HorizontalOptions = LayoutOptions.FillAndExpand,
                     VerticalOptions = LayoutOptions.FillAndExpand,

@@ -364,7 +364,14 @@ namespace QuaraRia.ViewModels
                     {
                       Password = networkSettings.ProxyPassword
                     },
-
+                    new DHCPStaticIpParameter()
+                    {
+                      DHCPStaticIp = (byte)(string.IsNullOrEmpty(networkSettings.StaticIP) ? 0 : 1)
+                    },
+                    new DHCPManualProxyParameter()
+                    {
+                      DHCPManualProxy = (byte)(string.IsNullOrEmpty(networkSettings.ProxyAddress) ? 0 : 1)
+                    },
                   };
 
 
