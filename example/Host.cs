@@ -89,8 +89,8 @@ namespace QuaraRia.Example
         }
 
         /// <summary>
-        /// Carries out one line: tap, type, back, wait, show or quit; waits until the app is idle and returns
-        /// the screen.
+        /// Carries out one line: tap, type, back, wait, bluetooth (on or off: the phone's quick setting), show or quit;
+        /// waits until the app is idle and returns the screen.
         /// </summary>
         public string Send(string line)
         {
@@ -118,6 +118,9 @@ namespace QuaraRia.Example
                         break;
                     }
                     Run(() => MainThreadQueue.Pump(TimeSpan.FromSeconds(seconds)));
+                    break;
+                case "bluetooth":
+                    Run(() => Plugin.BLE.CrossBluetoothLE.SwitchRadio(argument == "on"));
                     break;
                 case "tap":
                     Act(() => Example.Screen.Tap(Application.Current, argument));
