@@ -76,8 +76,7 @@ namespace QuaraRia.Tests
             using (new ApiServer())
             using (var phone = new PhoneSession())
             {
-                AddAppliance(phone, "Living Room");
-                OpenZone(phone, "Living Room");
+                AddApplianceAndOpenItsZone(phone);
                 var screen = ReadWifi(phone);
                 Assert.Contains("label #lblSSID: HomeNetwork", screen);
                 Assert.Contains("label #lblStaticIP: Auto", screen);
@@ -106,8 +105,7 @@ namespace QuaraRia.Tests
             using (new ApiServer())
             using (var phone = new PhoneSession())
             {
-                AddAppliance(phone, "Living Room");
-                OpenZone(phone, "Living Room");
+                AddApplianceAndOpenItsZone(phone);
                 phone.Send("tap btnApplianceOptions");
                 phone.Send("tap Rename");
                 phone.Send("type Enter a custom name");
@@ -154,8 +152,7 @@ namespace QuaraRia.Tests
             using (new ApiServer())
             using (var phone = new PhoneSession())
             {
-                AddAppliance(phone, "Living Room");
-                OpenZone(phone, "Living Room");
+                AddApplianceAndOpenItsZone(phone);
                 phone.Send("tap btnApplianceOptions");
                 phone.Send("tap Delete from site");
                 Assert.Contains("row: Lounge heater", phone.Send("tap CANCEL"));
@@ -179,8 +176,7 @@ namespace QuaraRia.Tests
             using (new ApiServer())
             using (var phone = new PhoneSession())
             {
-                AddAppliance(phone, "Living Room");
-                OpenZone(phone, "Living Room");
+                AddApplianceAndOpenItsZone(phone);
                 phone.Send("tap btnApplianceOptions");
                 var screen = phone.Send("tap Appliance details");
                 Assert.Contains("page: ApplianceDetailsPage", screen);
@@ -226,6 +222,15 @@ namespace QuaraRia.Tests
             }
             phone.Send("tap " + zones.Last());
             return WaitFor(phone, "page: AddApplianceSuccess");
+        }
+
+        /// <summary>
+        /// The appliance added into the zone Living Room, whose overview is open.
+        /// </summary>
+        private static void AddApplianceAndOpenItsZone(PhoneSession phone)
+        {
+            AddAppliance(phone, "Living Room");
+            OpenZone(phone, "Living Room");
         }
 
         /// <summary>
