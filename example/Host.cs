@@ -90,8 +90,9 @@ namespace QuaraRia.Example
 
         /// <summary>
         /// Carries out one line: tap, type, swipe, back, wait, show, network (off/on: the phone loses or gets its
-        /// connection), push (a push message arrives: key=value pairs separated by ';'), notification (the user taps the
-        /// newest notification in the shade) or quit; waits until the app is idle and returns the screen.
+        /// connection), bluetooth (on/off: the phone's quick setting), push (a push message arrives: key=value pairs
+        /// separated by ';'), notification (the user taps the newest notification in the shade) or quit; waits until
+        /// the app is idle and returns the screen.
         /// </summary>
         public string Send(string line)
         {
@@ -128,6 +129,9 @@ namespace QuaraRia.Example
                     break;
                 case "notification":
                     Act(() => Phone.TapNotification() ? null : "no notification in the shade");
+                    break;
+                case "bluetooth":
+                    Run(() => Plugin.BLE.CrossBluetoothLE.SwitchRadio(argument == "on"));
                     break;
                 case "tap":
                     Act(() => Example.Screen.Tap(Application.Current, argument));
