@@ -23,6 +23,7 @@ namespace QuaraRia.Example
 
         private static readonly TimeSpan Quiet = TimeSpan.FromMilliseconds(500);
         private static readonly TimeSpan Bound = TimeSpan.FromSeconds(30);
+        private static readonly TimeSpan Step = TimeSpan.FromMilliseconds(20);
 
         private readonly HttpWatch _http = new HttpWatch();
 
@@ -177,25 +178,30 @@ namespace QuaraRia.Example
         }
 
         /// <summary>
-        /// Pumps the main thread until the app is idle: nothing queued, no request on the network and no other program
-        /// (the browser) running for a short while, at most for the bound.
+        /// Pumps the main thread until the app is idle as its user sees it: nothing queued or running on the app's
+        /// threads, no loading dialog, no request on the network and no other program (the browser) running for a
+        /// short while of the phone's own time (time in which the host did not get to run, on a busy machine, does
+        /// not count), at most for the bound.
         /// </summary>
         private void Settle()
         {
             var start = DateTime.UtcNow;
-            var quietSince = start;
+            var last = start;
+            var quiet = TimeSpan.Zero;
             while (!Stopped && DateTime.UtcNow - start < Bound)
             {
                 var ran = 0;
                 Run(() => ran = MainThreadQueue.RunPending());
-                if (ran > 0 || _http.InFlight > 0 || HasChildProcess())
+                var now = DateTime.UtcNow;
+                if (ran > 0 || _http.InFlight > 0 || HasChildProcess() || Acr.UserDialogs.UserDialogs.LoadingShown > 0 || ThreadPoolBusy())
                 {
-                    quietSince = DateTime.UtcNow;
+                    quiet = TimeSpan.Zero;
                 }
-                else if (DateTime.UtcNow - quietSince >= Quiet)
+                else if ((quiet += now - last < Step ? now - last : Step) >= Quiet)
                 {
                     return;
                 }
+                last = now;
                 Thread.Sleep(5);
             }
         }
@@ -223,6 +229,16 @@ namespace QuaraRia.Example
             {
                 Environment.SetEnvironmentVariable(name, value);
             }
+        }
+
+        /// <summary>
+        /// True while work waits for or runs on the thread pool.
+        /// </summary>
+        private static bool ThreadPoolBusy()
+        {
+            ThreadPool.GetMaxThreads(out var max, out _);
+            ThreadPool.GetAvailableThreads(out var available, out _);
+            return ThreadPool.PendingWorkItemCount > 0 || available < max;
         }
 
         private static bool HasChildProcess()

@@ -1,6 +1,7 @@
 // Stand-in for Acr.UserDialogs (package not served here): the loading dialog and the toast the app shows,
 // written to the program's output (Console.Out) instead of drawn on a screen.
 using System;
+using System.Threading;
 
 namespace Acr.UserDialogs
 {
@@ -92,6 +93,11 @@ namespace Acr.UserDialogs
     public static partial class UserDialogs
     {
         public static IUserDialogs Instance { get; set; } = new ConsoleUserDialogs();
+
+        /// <summary>
+        /// How many loading dialogs are on the screen (for the program playing the phone: the user waits while one shows).
+        /// </summary>
+        public static int LoadingShown => ProgressDialog.Shown;
     }
 
     /// <summary>
@@ -115,6 +121,8 @@ namespace Acr.UserDialogs
     /// </summary>
     internal class ProgressDialog : IProgressDialog
     {
+        internal static int Shown;
+
         private readonly string _title;
         private bool _showing;
 
@@ -124,6 +132,7 @@ namespace Acr.UserDialogs
             _showing = show;
             if (show)
             {
+                Interlocked.Increment(ref Shown);
                 Console.Out.WriteLine($"[Loading] {_title}");
             }
         }
@@ -133,6 +142,7 @@ namespace Acr.UserDialogs
             if (_showing)
             {
                 _showing = false;
+                Interlocked.Decrement(ref Shown);
                 Console.Out.WriteLine($"[Loading done] {_title}");
             }
         }

@@ -51,11 +51,7 @@ namespace ApiServer
         private static DirectSite CreateSite(ClaimsPrincipal p, AddSiteRequest request)
         {
             var uid = p.Uid();
-            var details = request.SiteDetails;
-            if (string.IsNullOrWhiteSpace(details?.Name))
-            {
-                throw new ApiException(400, "Site name missing");
-            }
+            var details = RequireName(request.SiteDetails);
             State.UserOf(uid);
             var site = request.RetryCount > 0 ? State.SitesOf(uid).FirstOrDefault(s => s.Name == details.Name && State.RoleOf(s, uid) == State.Primary) : null;
             if (site == null)
@@ -70,8 +66,17 @@ namespace ApiServer
 
         private static IResult UpdateSite(ClaimsPrincipal p, AddEditDirectSite details)
         {
-            Update(State.SiteOf(details.Id, p.Uid()), details);
+            Update(State.SiteOf(RequireName(details).Id, p.Uid()), details);
             return Results.Ok();
+        }
+
+        private static AddEditDirectSite RequireName(AddEditDirectSite details)
+        {
+            if (string.IsNullOrWhiteSpace(details?.Name))
+            {
+                throw new ApiException(400, "Site name missing");
+            }
+            return details;
         }
 
         private static void Update(Site site, AddEditDirectSite details)

@@ -93,6 +93,7 @@ namespace Xamarin.Forms
 
         private readonly Dictionary<BindableProperty, object> _values = new Dictionary<BindableProperty, object>();
         private readonly Dictionary<BindableProperty, BindingExpressionBase> _bindings = new Dictionary<BindableProperty, BindingExpressionBase>();
+        private readonly Dictionary<BindableProperty, Queue<(object, bool)>> _delayed = new Dictionary<BindableProperty, Queue<(object, bool)>>();
         private bool _contextInherited;
 
         public event PropertyChangedEventHandler PropertyChanged;
@@ -155,6 +156,31 @@ namespace Xamarin.Forms
             {
                 value = property.CoerceValue(this, value);
             }
+            // As on the phone: a value set again while this property is being set (from its change callback or
+            // handlers) is applied after that set ends.
+            if (_delayed.TryGetValue(property, out var delayed))
+            {
+                delayed.Enqueue((value, fromBinding));
+                return;
+            }
+            _delayed[property] = delayed = new Queue<(object, bool)>();
+            try
+            {
+                SetValueActual(property, value, fromBinding);
+                while (delayed.Count > 0)
+                {
+                    var (next, nextFromBinding) = delayed.Dequeue();
+                    SetValueActual(property, next, nextFromBinding);
+                }
+            }
+            finally
+            {
+                _delayed.Remove(property);
+            }
+        }
+
+        private void SetValueActual(BindableProperty property, object value, bool fromBinding)
+        {
             _bindings.TryGetValue(property, out var binding);
             if (!fromBinding && binding != null && (binding.Mode == BindingMode.OneWay || binding.Mode == BindingMode.OneTime))
             {
@@ -176,9 +202,9 @@ namespace Xamarin.Forms
 
         private void RaiseChanged(BindableProperty property, object old, object value, BindingExpressionBase binding)
         {
-            property.PropertyChanged?.Invoke(this, old, value);
             binding?.PushToSource(value);
             OnPropertyChanged(property.PropertyName);
+            property.PropertyChanged?.Invoke(this, old, value);
         }
 
         #endregion

@@ -144,11 +144,16 @@ namespace QuaraRia.Tests
         {
             using (new ApiServer())
             using (var alex = new PhoneSession())
+            using (var alexsTablet = new PhoneSession())
             {
-                CreateSite(alex, "Home 2");
+                // The tablet, signed in before the phone adds Home, does not know it and adds a Home of its own.
+                alex.SignIn();
+                alexsTablet.SignIn();
+                CreateSite(alex, "Home");
+                CreateSite(alexsTablet, "Home");
                 OpenVoiceSetup(alex);
                 var screen = alex.Send("tap btnTestVoiceReadiness");
-                Assert.Contains("row: Home 2 | SITE NOT READY", screen);
+                Assert.Contains("row: Home | SITE NOT READY", screen);
 
                 alex.Send("type Enter a site name Cottage");
                 screen = alex.Send("tap UPDATE AND RETEST");
@@ -262,7 +267,6 @@ namespace QuaraRia.Tests
 
         private static void CreateSite(PhoneSession phone, string name)
         {
-            phone.SignIn();
             phone.Send("tap btnCreateSite");
             phone.Send("tap SKIP");
             phone.Send("type txtSiteName " + name);
@@ -275,6 +279,7 @@ namespace QuaraRia.Tests
         /// </summary>
         private static void CreateSiteAndInviteSam(PhoneSession alex)
         {
+            alex.SignIn();
             CreateSite(alex, "Home");
             alex.Send("tap SettingsPage");
             alex.Send("tap Users");

@@ -103,18 +103,21 @@ namespace QuaraRia.Tests
                 phone.Send("type txtSiteName home");
                 Assert.Contains("label #lblDialogTitle: Name already in use", phone.Send("tap Create site"));
                 phone.Send("tap OK");
-                phone.Send("type txtSiteName Cottage");
+                phone.Send("type txtSiteName Flat 3B");
                 phone.Send("tap Create site");
                 phone.Send("tap DONE");
                 phone.Send("tap btnSiteSettings");
                 phone.Send("tap lblSiteDetails");
-                phone.Send("tap Site name Cottage");
+                phone.Send("tap Site name Flat B");
                 phone.Send("type txtSiteName Home");
                 Assert.Contains("label #lblDialogTitle: Name already in use", phone.Send("tap Save changes"));
+                phone.Send("tap OK");
+                phone.Send("type txtSiteName");
+                Assert.Contains("label #lblDialogTitle: Could not rename site", phone.Send("tap Save changes"));
 
                 phone.Restart();
                 var screen = phone.Send("back");
-                Assert.Contains("row: Cottage", screen);
+                Assert.Contains("row: Flat B", screen);
                 Assert.Contains("row: Home", screen);
             }
         }
