@@ -34,6 +34,7 @@ namespace QuaraRia.Tests
                 Assert.Contains("label #lblScheduleName: 24h comfort", screen);
                 Assert.Contains("row: 00:00 | Comfort", screen);
                 Assert.DoesNotContain("Add period", screen);
+                Assert.DoesNotContain(new[] { "Copy day", "Import", "Reset day", "Save" }, screen.Contains);
             }
         }
 
@@ -236,7 +237,7 @@ namespace QuaraRia.Tests
                 phone.Send("tap Save");
                 phone.Send("tap 24h comfort");
                 screen = phone.Send("tap Save");
-                Assert.Contains("label #lblDialogTitle: Could not update schedule", screen);
+                Assert.Contains("? nothing on the screen is Save", screen);
             }
         }
 
