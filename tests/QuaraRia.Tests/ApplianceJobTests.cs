@@ -96,6 +96,11 @@ namespace QuaraRia.Tests
                 screen = phone.Send("tap btnStaticIP");
                 Assert.Contains("entry #txtStaticIP: \"192.168.1.50\"", screen);
                 Assert.Contains("entry #txtStaticIPGateway: \"192.168.1.1\"", screen);
+
+                Send(phone, "type txtStaticIP", "type txtStaticIPSubnet", "type txtStaticIPGateway", "type txtDnsServer1 9.9.9.9", "tap btnNext", "type entDialog heatpump123", "tap Connect");
+                WaitFor(phone, "page: ZoneOverviewPage", 40);
+                Assert.Contains("label #lblStaticIP: Static IP", ReadWifi(phone));
+                Assert.Contains("entry #txtDnsServer1: \"9.9.9.9\"", phone.Send("tap btnStaticIP"));
             }
         }
 

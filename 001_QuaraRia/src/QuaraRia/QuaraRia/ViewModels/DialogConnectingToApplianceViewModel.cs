@@ -366,11 +366,11 @@ namespace QuaraRia.ViewModels
                     },
                     new DHCPStaticIpParameter()
                     {
-                      DHCPStaticIp = (byte)(string.IsNullOrEmpty(networkSettings.StaticIP) ? 0 : 1)
+                      DHCPStaticIp = (byte)(string.IsNullOrWhiteSpace(networkSettings.StaticIP + networkSettings.StaticIPGateway + networkSettings.StaticIPSubnet + networkSettings.DnsServer1 + networkSettings.DnsServer2) ? 0 : 1)
                     },
                     new DHCPManualProxyParameter()
                     {
-                      DHCPManualProxy = (byte)(string.IsNullOrEmpty(networkSettings.ProxyAddress) ? 0 : 1)
+                      DHCPManualProxy = (byte)(string.IsNullOrWhiteSpace(networkSettings.ProxyAddress + networkSettings.ProxyPort + networkSettings.ProxyUsername + networkSettings.ProxyPassword) ? 0 : 1)
                     },
                   };
 
