@@ -1,4 +1,6 @@
 using QuaraRia.ViewModels;
+using System;
+using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -14,6 +16,24 @@ namespace QuaraRia.Views
         {
             InitializeComponent();
             NavigationPage.SetHasNavigationBar(this, false);
+        }
+
+        protected override void OnBindingContextChanged()
+        {
+            base.OnBindingContextChanged();
+            if (BindingContext is AddZoneViewModel viewModel)
+            {
+                viewModel.IconSelectedEvent += IconSelected;
+            }
+        }
+
+        private void IconSelected(object sender, EventArgs e)
+        {
+            var icon = ((AddZoneViewModel.IconSelectedEventArgs)e).Item;
+            foreach (var frame in grdIcons.Children.OfType<Frame>())
+            {
+                frame.BorderColor = frame.AutomationId == icon ? Color.FromHex("#7000A5") : Color.Default;
+            }
         }
 
         protected override bool OnBackButtonPressed()
