@@ -37,12 +37,14 @@ namespace QuaraRia.Common.Utils
         public static async Task UpdateUserCountryInCache(CountryListItem country)
         {
             await BlobCache.UserAccount.InsertObject(CacheKeys.UserCountry, country);
+            App.UserCountry = country.Code;
         }
 
         /// <summary>Whether the user's country signs in through social accounts only (no password or phone number).</summary>
         public static async Task<bool> IsUserCountrySocialOnlyLogin()
         {
             var country = await GetUserCountryFromCache();
+            App.UserCountry = country.Code;
             return country.Name != null && Constants.Constants.COUNTRIES_WITH_SOCIAL_ONLY_LOGIN.Contains(country.Name);
         }
 
