@@ -24,8 +24,14 @@ namespace QuaraRia.Views
 
             if (Device.RuntimePlatform == Device.iOS)
             {
-                ((QuaraRia.ViewModels.AddScheduleViewModel)BindingContext).copyPlanFrom = copyPlanFrom;
-                ((QuaraRia.ViewModels.AddScheduleViewModel)BindingContext).copySchedule = copySchedule;
+                BindingContextChanged += (sender, args) =>
+                {
+                    if (BindingContext is QuaraRia.ViewModels.AddScheduleViewModel viewModel)
+                    {
+                        viewModel.copyPlanFrom = copyPlanFrom;
+                        viewModel.copySchedule = copySchedule;
+                    }
+                };
             }
         }
 
