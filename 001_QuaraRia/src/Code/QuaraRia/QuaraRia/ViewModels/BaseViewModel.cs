@@ -422,7 +422,7 @@ namespace QuaraRia.ViewModels
                 {
                     DirectZone currentZone = zones.FirstOrDefault(x => x.Id == zoneId);
 
-                    appliances = currentZone.DirectAppliances;
+                    appliances = currentZone?.DirectAppliances ?? new List<DirectAppliance>();
                 }
                 else
                 {
