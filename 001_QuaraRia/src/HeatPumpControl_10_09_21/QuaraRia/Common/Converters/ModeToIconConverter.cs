@@ -11,6 +11,11 @@ namespace QuaraRia.Common.Converters
         {
             DirectZoneSetting viewModel = (DirectZoneSetting)value;
 
+            if (viewModel == null)
+            {
+                return string.Empty;
+            }
+
             switch (viewModel.CurrentMode)
             {
                 // Schedule
