@@ -131,7 +131,7 @@ namespace QuaraRia.Model
 
                 var current = DirectSchedulePeriods.Where(x => x.DayOfWeek == dayOfWeek).OrderByDescending(x => x.StartTime).FirstOrDefault();
                 DirectSchedulePeriod directSchedulePeriod = null;
-                if (current.StartTime == CurrentPeriod.StartTime)
+                if (current == null || current.StartTime == CurrentPeriod?.StartTime)
                 {
                     if (dayOfWeek != 6)
                         directSchedulePeriod = DirectSchedulePeriods.Where(x => x.DayOfWeek == dayOfWeek + 1).OrderBy(x => x.StartTime).FirstOrDefault();
