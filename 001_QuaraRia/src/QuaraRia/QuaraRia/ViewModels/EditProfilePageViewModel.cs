@@ -231,10 +231,10 @@ namespace QuaraRia.ViewModels
 
                 try
                 {
-                    if (_origionalUserDetails.AgreedToMarketing != UserDetails.AgreedToMarketing ||
-                        _originalUserCountry.DisplayName != Country.DisplayName ||
-                        _origionalUserDetails.FirstName != UserDetails.FirstName ||
-                        _origionalUserDetails.LastName != UserDetails.LastName)
+                    if (_origionalUserDetails?.AgreedToMarketing != UserDetails?.AgreedToMarketing ||
+                        _originalUserCountry?.DisplayName != Country?.DisplayName ||
+                        _origionalUserDetails?.FirstName != UserDetails?.FirstName ||
+                        _origionalUserDetails?.LastName != UserDetails?.LastName)
                     {
                         Logger.LogEvent("User has pressed the back to settings button but has unsaved changes.");
 
