@@ -167,6 +167,7 @@ namespace QuaraRia.Views
             }
             catch (Exception ex)
             {
+                pullToRefresh.IsRefreshing = false;
                 Logger.LogException(ex, "PullToRefresh_Refreshing", typeof(SitesPageNew).ToString());
             }
         }
@@ -200,6 +201,7 @@ namespace QuaraRia.Views
             }
             catch (Exception ex)
             {
+                pullToRefreshOverview.IsRefreshing = false;
                 Logger.LogException(ex, "PullToRefresh_Refreshing", typeof(SitesPageNew).ToString());
             }
         }
