@@ -59,7 +59,7 @@ namespace QuaraRia.Services
                 }
 
             }
-            catch (WebException ex)
+            catch (Exception ex) when (ex is WebException || ex is HttpRequestException)
             {
                 throw new NoInternetException("Web exception - Could not contact API - No Internet: " + ex.Message);
             }
@@ -103,7 +103,7 @@ namespace QuaraRia.Services
                     }
                 }
             }
-            catch (WebException)
+            catch (Exception ex) when (ex is WebException || ex is HttpRequestException)
             {
                 throw new NoInternetException("Could not contact API - No Internet");
             }
@@ -139,7 +139,7 @@ namespace QuaraRia.Services
                     }
                 }
             }
-            catch (WebException)
+            catch (Exception ex) when (ex is WebException || ex is HttpRequestException)
             {
                 throw new NoInternetException("Could not contact API - No Internet");
             }
@@ -174,7 +174,7 @@ namespace QuaraRia.Services
                     }
                 }
             }
-            catch (WebException)
+            catch (Exception ex) when (ex is WebException || ex is HttpRequestException)
             {
                 throw new NoInternetException("Could not contact API - No Internet");
             }

@@ -76,7 +76,7 @@ namespace QuaraRia.Services
                     throw new Exception("Authentication result is null");
                 }
             }
-            catch (WebException)
+            catch (Exception ex) when (ex is WebException || ex is HttpRequestException)
             {
                 throw new NoInternetException("Could not contact API - No Internet");
             }
@@ -131,7 +131,7 @@ namespace QuaraRia.Services
                     throw new Exception("Authentication result is null");
                 }
             }
-            catch (WebException)
+            catch (Exception ex) when (ex is WebException || ex is HttpRequestException)
             {
                 throw new NoInternetException("Could not contact API - No Internet");
             }
@@ -187,7 +187,7 @@ namespace QuaraRia.Services
                     throw new Exception("Authentication result is null");
                 }
             }
-            catch (WebException)
+            catch (Exception ex) when (ex is WebException || ex is HttpRequestException)
             {
                 throw new NoInternetException("Could not contact API - No Internet");
             }
@@ -228,7 +228,7 @@ namespace QuaraRia.Services
                     throw new Exception("Authentication result is null");
                 }
             }
-            catch (WebException)
+            catch (Exception ex) when (ex is WebException || ex is HttpRequestException)
             {
                 throw new NoInternetException("Could not contact API - No Internet");
             }
