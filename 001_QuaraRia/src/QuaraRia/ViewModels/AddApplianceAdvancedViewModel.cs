@@ -404,7 +404,7 @@ namespace QuaraRia.ViewModels
                                         ApplianceNetworkSettings.ValidateProperty(nameof(ApplianceNetworkSettings.StaticIPGateway)) &&
                                         ApplianceNetworkSettings.ValidateProperty(nameof(ApplianceNetworkSettings.StaticIPSubnet)) &&
                                         ApplianceNetworkSettings.ValidateProperty(nameof(ApplianceNetworkSettings.DnsServer1)) &&
-                                        ApplianceNetworkSettings.ValidateProperty(nameof(ApplianceNetworkSettings.DnsServer1));
+                                        ApplianceNetworkSettings.ValidateProperty(nameof(ApplianceNetworkSettings.DnsServer2));
             Logger.LogEvent($"Validation completed. Is SSID Ok: {isSSIDOk}. Is proxy and Static OK: {isProxyAndStaticSectionOk}. Appliance Id: {AddApplianceRequest?.Id}.");
 
             return isSSIDOk && isProxyAndStaticSectionOk;
