@@ -416,11 +416,19 @@ namespace QuaraRia.ViewModels
                 List<DirectZone> zones = (await Akavache.BlobCache.LocalMachine.GetObject<List<DirectZone>>($"Zones{_siteId}")
                     .Catch(Observable.Return(new List<DirectZone>())));
 
-                DirectZone currentZone = zones.First(x => x.Id == _currentZoneId);
-                DirectZone selectedZone = zones.First(x => x.Id == SelectedZone.Id);
+                DirectZone currentZone = zones.FirstOrDefault(x => x.Id == _currentZoneId);
+                DirectZone selectedZone = zones.FirstOrDefault(x => x.Id == SelectedZone.Id);
+                if (currentZone == null || selectedZone == null)
+                {
+                    return true;
+                }
                 foreach (string id in _selectedAppliances)
                 {
                     var appliance = currentZone.DirectAppliances.FirstOrDefault(x => x.Id == id);
+                    if (appliance == null)
+                    {
+                        continue;
+                    }
                     appliance.ZoneId = selectedZone.Id;
                     appliance.ZoneName = selectedZone.ZoneName;
                 }
