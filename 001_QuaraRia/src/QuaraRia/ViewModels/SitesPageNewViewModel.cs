@@ -520,6 +520,7 @@ namespace QuaraRia.ViewModels
                 {
                     if (ShowSiteOverview)
                     {
+                        CancelRunningTaskAndCreateNewToken();
                         GetSites(true);
                         ShowSiteOverview = false;
                         SelectedSite = null;
@@ -1139,6 +1140,7 @@ namespace QuaraRia.ViewModels
                         }
 
                         // Get zones from server
+                        capturedToken.ThrowIfCancellationRequested();
                         var serverZones = await GetZonesAndAppliancesFromServer();
 
                         // Update cache
