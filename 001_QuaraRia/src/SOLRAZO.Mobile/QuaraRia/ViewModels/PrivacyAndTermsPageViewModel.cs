@@ -73,9 +73,10 @@ namespace QuaraRia.ViewModels
                 try
                 {
                     // If the user has updated their preferences, then we have to update the API and resave in local storage
-                    if (_origionalUserDetails.AgreedToMarketing != UserDetails.AgreedToMarketing ||
+                    if (_origionalUserDetails != null && UserDetails != null &&
+                    (_origionalUserDetails.AgreedToMarketing != UserDetails.AgreedToMarketing ||
                     _origionalUserDetails.AgreedToThirdPartyMarketing != UserDetails.AgreedToThirdPartyMarketing ||
-                    _origionalUserDetails.AgreedToLogging != UserDetails.AgreedToLogging)
+                    _origionalUserDetails.AgreedToLogging != UserDetails.AgreedToLogging))
                     {
                         await SaveUserPreferences();
                     }
