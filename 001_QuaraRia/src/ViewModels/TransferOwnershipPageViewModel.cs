@@ -400,12 +400,12 @@ namespace QuaraRia.ViewModels
                             // Update local users
                             var siteusers = await BlobCache.LocalMachine.GetObject<List<DirectSiteUser>>("SiteUsers").Catch(Observable.Return(new List<DirectSiteUser>()));
 
-                            siteusers = siteusers
+                            var registeredUsers = siteusers
                                     .Where(x => x.SiteId == SelectedSite.Id
                                         && !x.IsPendingInvitation)
                                     .ToList();
 
-                            var siteUsers = siteusers.Where(x => x.SiteId == SelectedSite.Id);
+                            var siteUsers = registeredUsers.Where(x => x.SiteId == SelectedSite.Id);
 
                             var currentPrimary = siteUsers.FirstOrDefault(x => x.RoleName == "Primary");
 
