@@ -66,7 +66,7 @@ namespace QuaraRia.Droid.Renderers
             var item = (Syncfusion.SfCarousel.XForms.SfCarouselItem)e.SelectedItem;
             if (item.ItemContent is StaticLabel)
             {
-                foreach (var view in accessibilityKeys[((MobileControls.Controls.StaticLabel)item.ItemContent).Text])
+                foreach (var view in accessibilityKeys.TryGetValue(((MobileControls.Controls.StaticLabel)item.ItemContent).Text, out var views) ? views : new List<AView>())
                 {
                     var node = (SelectAccessibilityDelegate)view.GetAccessibilityDelegate();
                     node.IsSelected = true;
