@@ -31,7 +31,7 @@ namespace QuaraRia.Tests
         }
 
         [Fact]
-        public void Job24_AWrongIdOrPinBluetoothOffAndAWrongWifiPasswordEachShowTheirDialog()
+        public void Job24_AWrongIdOrPinBluetoothOffAWrongDnsServerAndAWrongWifiPasswordEachShowTheirError()
         {
             using (new ApiServer())
             using (var phone = new PhoneSession())
@@ -62,6 +62,13 @@ namespace QuaraRia.Tests
                 phone.Send("bluetooth on");
                 phone.Send("tap btnStep1Next");
                 WaitFor(phone, "page: WifiList");
+                phone.Send("tap Enter network name manually");
+                Send(phone, "type txtSSID HomeNetwork", "tap btnStaticIP", "type txtDnsServer2 300.1.1.1");
+                var advanced = phone.Send("tap btnNext");
+                Assert.Contains("label: Enter an IP address such as 192.168.1.10.", advanced);
+                Assert.Contains("page: AddApplianceAdvanced", advanced);
+                phone.Send("tap btnBack");
+
                 phone.Send("tap HomeNetwork");
                 phone.Send("type entDialog wrong-password");
                 phone.Send("tap Connect");

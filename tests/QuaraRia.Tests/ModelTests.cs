@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Newtonsoft.Json;
 using QuaraRia.Common.Constants;
 using QuaraRia.Model;
@@ -61,6 +62,24 @@ namespace QuaraRia.Tests
         {
             Assert.True(new DirectSite { RoleName = "Secondary", PrimaryUserEmail = "owner@example.com" }.IsPrimaryEmailDisplayed);
             Assert.False(new DirectSite { RoleName = "Primary", PrimaryUserEmail = "owner@example.com" }.IsPrimaryEmailDisplayed);
+        }
+
+        #endregion
+
+        #region Schedules
+
+        [Fact]
+        public void NextPeriodIsFoundOnADayWithoutPeriodsAndBeforeTheDaysFirstPeriod()
+        {
+            var today = (short)(((int)App.GetDateTimeForSiteTimeZone(DateTime.UtcNow).DayOfWeek + 6) % 7);
+            var tomorrowsFirst = new DirectSchedulePeriod { DayOfWeek = (short)((today + 1) % 7), StartTime = 360 };
+
+            var freeToday = new DirectSchedule { DirectSchedulePeriods = new List<DirectSchedulePeriod> { tomorrowsFirst } };
+            Assert.Equal(360, freeToday.NextPeriod.StartTime);
+
+            var lastMinuteOnly = new DirectSchedulePeriod { DayOfWeek = today, StartTime = 1439 };
+            var lateToday = new DirectSchedule { DirectSchedulePeriods = new List<DirectSchedulePeriod> { lastMinuteOnly, tomorrowsFirst } };
+            Assert.Equal(1439, lateToday.NextPeriod.StartTime);
         }
 
         #endregion
