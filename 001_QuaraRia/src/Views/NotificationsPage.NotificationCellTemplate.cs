@@ -8,7 +8,7 @@ namespace QuaraRia.Views
 {
     public partial class NotificationsPage : ContentPage
     {
-        private sealed partial class au
+        private sealed partial class NotificationCellTemplate
         {
             internal object[] parentValues;
 

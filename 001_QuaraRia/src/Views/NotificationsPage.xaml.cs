@@ -57,7 +57,7 @@ namespace QuaraRia.Views
 
             pullToRefresh.PullingViewTemplate = template;
             pullToRefresh.RefreshingViewTemplate = template;
-            lstNotifications.ItemTemplate = new DataTemplate(new au { parentValues = new object[] { this } }.LoadDataTemplate);
+            lstNotifications.ItemTemplate = new DataTemplate(new NotificationCellTemplate { parentValues = new object[] { this } }.LoadDataTemplate);
 
 
 

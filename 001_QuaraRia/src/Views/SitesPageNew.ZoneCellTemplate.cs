@@ -8,7 +8,7 @@ namespace QuaraRia.Views
 {
     public partial class SitesPageNew : ContentPage
     {
-        private sealed partial class bk
+        private sealed partial class ZoneCellTemplate
         {
             internal object[] parentValues;
 

@@ -22,7 +22,7 @@ namespace QuaraRia.Views
         public SitesPageNew()
         {
             InitializeComponent();
-            lstZones.ItemTemplate = new DataTemplate(new bk { parentValues = new object[] { this } }.LoadDataTemplate);
+            lstZones.ItemTemplate = new DataTemplate(new ZoneCellTemplate { parentValues = new object[] { this } }.LoadDataTemplate);
 
             try
             {
