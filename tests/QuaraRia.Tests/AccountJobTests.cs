@@ -7,13 +7,13 @@ using Xunit;
 namespace QuaraRia.Tests
 {
     /// <summary>
-    /// Issue 12's jobs through the phone: launch gates and checks, sign-in's error paths, password and phone number,
+    /// The account's jobs through the phone: launch gates and checks, sign-in's error paths, password and phone number,
     /// sign-out, account deletion, profile and preferences.
     /// </summary>
     [Collection("Phone")]
     public class AccountJobTests
     {
-        #region Job 1: launch
+        #region Launch
 
         [Fact]
         public void AnOutdatedAppStopsAtTheUpdatePageAndAnUnsupportedOneSendsTheUserToTheSuccessorApp()
@@ -50,7 +50,7 @@ namespace QuaraRia.Tests
 
         #endregion
 
-        #region Job 2: sign-in's error paths
+        #region Sign-in's error paths
 
         [Fact]
         public void ABlockedAccountGetsItsDialogAndDeclinedTermsLeaveTheUserSignedOut()
@@ -75,7 +75,7 @@ namespace QuaraRia.Tests
 
         #endregion
 
-        #region Jobs 3 and 4: password and phone number
+        #region Password and phone number
 
         [Fact]
         public void ThePasswordResetAndPhoneChangeFlowsReturnToTheirPages()
@@ -118,7 +118,7 @@ namespace QuaraRia.Tests
 
         #endregion
 
-        #region Job 5: sign out
+        #region Sign out
 
         [Fact]
         public void SigningOutUnregistersThePushRegistrationAndEndsTheSession()
@@ -160,7 +160,7 @@ namespace QuaraRia.Tests
 
         #endregion
 
-        #region Job 6: delete account
+        #region Delete account
 
         [Fact]
         public void DeletingTheAccountSignsOutAndTheServerForgetsTheUser()
@@ -181,7 +181,7 @@ namespace QuaraRia.Tests
 
         #endregion
 
-        #region Job 7: edit profile
+        #region Edit profile
 
         [Fact]
         public void EditingTheProfileSavesNameAndCountryOnTheServer()
@@ -226,7 +226,7 @@ namespace QuaraRia.Tests
 
         #endregion
 
-        #region Job 8: privacy and preferences
+        #region Privacy and preferences
 
         [Fact]
         public void MarketingConsentIsSavedOnTheServerAndTheLegalLinksOpen()

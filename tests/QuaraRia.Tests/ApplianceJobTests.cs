@@ -6,8 +6,8 @@ using Xunit;
 namespace QuaraRia.Tests
 {
     /// <summary>
-    /// Jobs 24-29 through the phone: adding an appliance (QR code, name, Wi-Fi over Bluetooth, zone), changing its
-    /// Wi-Fi, renaming, moving, removing it and viewing its details. The appliance is the world's first heat pump
+    /// The appliance jobs through the phone: adding an appliance (QR code, name, Wi-Fi over Bluetooth, zone), changing
+    /// its Wi-Fi, renaming, moving, removing it and viewing its details. The appliance is the world's first heat pump
     /// (QR code 001122334455,4821); its Wi-Fi is the world's HomeNetwork.
     /// </summary>
     [Collection("Phone")]
@@ -16,7 +16,7 @@ namespace QuaraRia.Tests
         #region Jobs
 
         [Fact]
-        public void Job24_AddingAnApplianceByItsQrCodeSetsItsWifiAndPutsItInTheChosenZone()
+        public void AddingAnApplianceByItsQrCodeSetsItsWifiAndPutsItInTheChosenZone()
         {
             using (new ApiServer())
             using (var phone = new PhoneSession())
@@ -31,7 +31,7 @@ namespace QuaraRia.Tests
         }
 
         [Fact]
-        public void Job24_AWrongIdOrPinBluetoothOffAWrongDnsServerAndAWrongWifiPasswordEachShowTheirError()
+        public void AWrongIdOrPinBluetoothOffAWrongDnsServerAndAWrongWifiPasswordEachShowTheirError()
         {
             using (new ApiServer())
             using (var phone = new PhoneSession())
@@ -78,7 +78,7 @@ namespace QuaraRia.Tests
         }
 
         [Fact]
-        public void Job25_ChangingTheWifiToAStaticIpWritesItAndTheApplianceReadsItBack()
+        public void ChangingTheWifiToAStaticIpWritesItAndTheApplianceReadsItBack()
         {
             using (new ApiServer())
             using (var phone = new PhoneSession())
@@ -112,7 +112,7 @@ namespace QuaraRia.Tests
         }
 
         [Fact]
-        public void Job26_RenamingAnApplianceNeedsANameAndTheServerKeepsTheNewOne()
+        public void RenamingAnApplianceNeedsANameAndTheServerKeepsTheNewOne()
         {
             using (new ApiServer())
             using (var phone = new PhoneSession())
@@ -130,7 +130,7 @@ namespace QuaraRia.Tests
         }
 
         [Fact]
-        public void Job27_MovingAnApplianceAloneOrFromTheZoneSettingsPutsItInTheChosenZone()
+        public void MovingAnApplianceAloneOrFromTheZoneSettingsPutsItInTheChosenZone()
         {
             using (new ApiServer())
             using (var phone = new PhoneSession())
@@ -159,7 +159,7 @@ namespace QuaraRia.Tests
         }
 
         [Fact]
-        public void Job28_RemovingAnApplianceAsksFirstAndTheServerFreesIt()
+        public void RemovingAnApplianceAsksFirstAndTheServerFreesIt()
         {
             using (new ApiServer())
             using (var phone = new PhoneSession())
@@ -183,7 +183,7 @@ namespace QuaraRia.Tests
         }
 
         [Fact]
-        public void Job29_TheDetailsShowTheAppliancesIdFirmwareAndSerialNumber()
+        public void TheDetailsShowTheAppliancesIdFirmwareAndSerialNumber()
         {
             using (new ApiServer())
             using (var phone = new PhoneSession())
@@ -213,8 +213,8 @@ namespace QuaraRia.Tests
         }
 
         /// <summary>
-        /// Job 24's path: the QR code, the name Lounge heater, Bluetooth, the HomeNetwork Wi-Fi; then the given zones
-        /// are added and the appliance goes into the last. Returns the success page.
+        /// The path of adding an appliance: the QR code, the name Lounge heater, Bluetooth, the HomeNetwork Wi-Fi; then
+        /// the given zones are added and the appliance goes into the last. Returns the success page.
         /// </summary>
         private static string AddAppliance(PhoneSession phone, params string[] zones)
         {

@@ -5,8 +5,8 @@ using Xunit;
 namespace QuaraRia.Tests
 {
     /// <summary>
-    /// Jobs 36-40 from the start, through the screen: the notification inbox, site invitations, the voice-assistant
-    /// readiness test, linking a voice assistant, help and app info.
+    /// The notification, voice and help jobs from the start, through the screen: the notification inbox, site
+    /// invitations, the voice-assistant readiness test, linking a voice assistant, help and app info.
     /// </summary>
     [Collection("Phone")]
     public class NotificationVoiceHelpJobTests
@@ -18,7 +18,7 @@ namespace QuaraRia.Tests
 
         #endregion
 
-        #region Job 36: notification inbox
+        #region Notification inbox
 
         [Fact]
         public void APushTapOpensTheInboxWhereNotificationsAreMarkedReadAndDeleted()
@@ -75,7 +75,7 @@ namespace QuaraRia.Tests
 
         #endregion
 
-        #region Job 37: accept or reject a site invitation
+        #region Accept or reject a site invitation
 
         [Fact]
         public void AcceptingAnInvitationAddsTheSiteToTheInviteesSites()
@@ -137,7 +137,7 @@ namespace QuaraRia.Tests
 
         #endregion
 
-        #region Job 38: voice-assistant readiness test
+        #region Voice-assistant readiness test
 
         [Fact]
         public void TheReadinessTestRenamesASiteWhoseNameIsNotVoiceFriendly()
@@ -182,7 +182,7 @@ namespace QuaraRia.Tests
 
         #endregion
 
-        #region Job 39: link a voice-assistant account
+        #region Link a voice-assistant account
 
         [Fact]
         public void LinkingOpensTheAlexaOrGoogleHomeAppAndTheHelpOpensTheFaq()
@@ -201,7 +201,7 @@ namespace QuaraRia.Tests
 
         #endregion
 
-        #region Job 40: help, FAQ, info cards, app info
+        #region Help, FAQ, info cards, app info
 
         [Fact]
         public void InfoCardsHelpAppInfoWithItsOverlaySwitchAndADialogLink()

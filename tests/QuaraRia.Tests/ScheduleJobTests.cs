@@ -9,7 +9,8 @@ using Xunit;
 namespace QuaraRia.Tests
 {
     /// <summary>
-    /// Jobs 30–35, through the phone: browse, create, edit, apply, copy and delete schedules (of a site added first).
+    /// The schedule jobs, through the phone: browse, create, edit, apply, copy and delete schedules (of a site added
+    /// first).
     /// </summary>
     [Collection("Phone")]
     public class ScheduleJobTests

@@ -4,7 +4,7 @@ using Xunit;
 namespace QuaraRia.Tests
 {
     /// <summary>
-    /// Jobs 9-15 through the phone: sites (browse, add, rename, delete or leave, transfer) and their users (invite,
+    /// The site jobs through the phone: sites (browse, add, rename, delete or leave, transfer) and their users (invite,
     /// remove); the world's other user (Sam) answers invitations on a phone of their own.
     /// </summary>
     [Collection("Phone")]

@@ -4,7 +4,7 @@ using Xunit;
 namespace QuaraRia.Tests
 {
     /// <summary>
-    /// Job 1's start, through the phone: the launcher starts SplashScreenActivity, MainActivity loads the app.
+    /// The app's start, through the phone: the launcher starts SplashScreenActivity, MainActivity loads the app.
     /// </summary>
     [Collection("Phone")]
     public class StartTests

@@ -11,8 +11,8 @@ using Xunit;
 namespace QuaraRia.Tests
 {
     /// <summary>
-    /// Jobs 16-23 through the phone: modes, temperatures, the child lock, schedules and zones of a site that the
-    /// user adds first through the screen (jobs 10 and 21).
+    /// The zone jobs through the phone: modes, temperatures, the child lock, schedules and zones of a site that the
+    /// user adds first through the screen.
     /// </summary>
     [Collection("Phone")]
     public class ZoneJobTests
@@ -278,7 +278,7 @@ namespace QuaraRia.Tests
         }
 
         /// <summary>
-        /// Signs in and adds the site "Home" through the screen (job 10), ending on its overview.
+        /// Signs in and adds the site "Home" through the screen, ending on its overview.
         /// </summary>
         private static void AddSite(PhoneSession phone)
         {
@@ -293,7 +293,7 @@ namespace QuaraRia.Tests
         }
 
         /// <summary>
-        /// Adds a zone with a predefined name from the site overview (job 21), back on the overview.
+        /// Adds a zone with a predefined name from the site overview, back on the overview.
         /// </summary>
         private static void AddZone(PhoneSession phone, string name)
         {
@@ -331,8 +331,8 @@ namespace QuaraRia.Tests
         }
 
         /// <summary>
-        /// Puts the world's first appliance into the zone with the API call job 24 ends with (AddAppliance); back from
-        /// another tab, the site overview loads the zones again.
+        /// Puts the world's first appliance into the zone with the API call that adding an appliance ends with
+        /// (AddAppliance); back from another tab, the site overview loads the zones again.
         /// </summary>
         private static void AddAppliance(PhoneSession phone, string zone)
         {
