@@ -328,8 +328,8 @@ namespace QuaraRia.Services
                     if (characteristic != null)
                     {
                         ResetCancellationToken(5000);
-                        var yo = await characteristic.ReadAsync(_cancellationTokenSource.Token);
-                        item.SetObjectFromBytes(yo);
+                        var bytes = await characteristic.ReadAsync(_cancellationTokenSource.Token);
+                        item.SetObjectFromBytes(bytes);
                         returnBluetoothParameters.Add(item);
                     }
                     else
