@@ -11,8 +11,7 @@ namespace QuaraRia.Droid.Renderers.Utils
         internal static int IdFromTitle(string title, System.Type type)
         {
             string name = Path.GetFileNameWithoutExtension(title);
-            int id = (int)GetId(type, name);
-            return id;
+            return GetId(type, name);
         }
 
         private static int GetId(System.Type type, string propertyName)
