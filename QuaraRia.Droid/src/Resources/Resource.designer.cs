@@ -7,7 +7,7 @@ namespace QuaraRia.Droid
     // Nie modyfikuj tego pliku ręcznie. Wprowadzaj zmiany za pomocą zasobu Android Designer
     // lub aktualizuj zasoby zgodnie z potrzebą i zbuduj ponownie, aby zaktualizować!
     // </summary>
-    // The ids of 002_QuaraRiaDroid/Resources as aapt assigns them (public.xml fixes the two layouts that
+    // The ids of QuaraRia.Droid/Resources as aapt assigns them (public.xml fixes the two layouts that
     // SplashScreenActivity names by number); QuaraRia.Droid.csproj checks them against aapt's R.txt on each build.
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "13.2.2.120")]
     public partial class Resource
