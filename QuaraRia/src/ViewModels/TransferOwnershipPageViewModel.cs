@@ -400,12 +400,10 @@ namespace QuaraRia.ViewModels
                             // Update local users
                             var siteusers = await BlobCache.LocalMachine.GetObject<List<DirectSiteUser>>("SiteUsers").Catch(Observable.Return(new List<DirectSiteUser>()));
 
-                            var registeredUsers = siteusers
+                            var siteUsers = siteusers
                                     .Where(x => x.SiteId == SelectedSite.Id
                                         && !x.IsPendingInvitation)
                                     .ToList();
-
-                            var siteUsers = registeredUsers.Where(x => x.SiteId == SelectedSite.Id);
 
                             var currentPrimary = siteUsers.FirstOrDefault(x => x.RoleName == "Primary");
 
