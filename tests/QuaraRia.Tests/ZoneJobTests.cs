@@ -84,10 +84,13 @@ namespace QuaraRia.Tests
             WithSite(phone =>
             {
                 Do(phone, "tap Kitchen", "lblCurrentModeTemp: 21");
+                var kitchen = Zones(phone)[0];
+                Api(phone, "DirectZones/UpdateZoneComfortTemperature", new JsonObject { ["SiteId"] = (string)kitchen["SiteId"], ["ZoneId"] = (string)kitchen["Id"], ["NewTemperature"] = 25 });
+                Do(phone, "tap btnRefresh", "lblCurrentModeTemp: 25");
                 Do(phone, "tap lblCurrentModeTemp", "btnSetTemperature");
-                Do(phone, "tap btnIncreaseTemperature", "label: 22");
-                Do(phone, "tap btnIncreaseTemperature", "label: 23");
-                Do(phone, "tap btnSetTemperature", "lblCurrentModeTemp: 23");
+                Do(phone, "tap btnIncreaseTemperature", "label: 26");
+                Do(phone, "tap btnIncreaseTemperature", "label: 27");
+                Do(phone, "tap btnSetTemperature", "lblCurrentModeTemp: 27");
 
                 Do(phone, "tap btnZoneSettings", "page: ZoneSettingsPage");
                 Do(phone, "tap btnEcoTemperature", "label: 16");
@@ -95,7 +98,7 @@ namespace QuaraRia.Tests
                 Do(phone, "swipe carousel left", "label: 18");
                 Do(phone, "tap SET TEMPERATURE", "page: ZoneSettingsPage");
                 var setting = Zones(phone)[0]["DirectZoneSetting"];
-                Assert.Equal(23, (int)setting["ComfortTemp"]);
+                Assert.Equal(27, (int)setting["ComfortTemp"]);
                 Assert.Equal(18, (int)setting["EcoTemp"]);
             }, "Kitchen");
         }

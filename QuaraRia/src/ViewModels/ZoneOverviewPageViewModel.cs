@@ -1144,8 +1144,8 @@ namespace QuaraRia.ViewModels
                         Device.BeginInvokeOnMainThread(() => 
                         {
                             SelectedZone = zoneReturned;
+                            UpdateDisplay(false, true);
                         });
-                        UpdateDisplay(false, true);
                     }
                 }
                 catch (Exception ex)
