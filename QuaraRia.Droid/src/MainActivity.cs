@@ -65,6 +65,8 @@ namespace QuaraRia.Droid
         public override void OnRequestPermissionsResult(int requestCode, string[] permissions, [GeneratedEnum] Permission[] grantResults)
         {
             Xamarin.Essentials.Platform.OnRequestPermissionsResult(requestCode, permissions, grantResults);
+            MobileControls.Android.MobileControls.OnRequestPermissionsResult(requestCode, grantResults);
+            DependancyObjects.BluetoothExtension.OnRequestPermissionsResult(requestCode, grantResults);
 
             base.OnRequestPermissionsResult(requestCode, permissions, grantResults);
         }

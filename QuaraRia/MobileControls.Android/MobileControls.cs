@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Threading;
 using System.Threading.Tasks;
 using Android.App;
 using Android.Content.PM;
@@ -18,6 +17,7 @@ namespace MobileControls.Android
         private const int PermissionRequestCode = 7001;
         private static readonly string[] LocationPermissions = { "android.permission.ACCESS_COARSE_LOCATION", "android.permission.ACCESS_FINE_LOCATION" };
         private static readonly string[] CameraPermissions = { "android.permission.CAMERA" };
+        private static TaskCompletionSource<PermissionStatus> _answer;
 
         #endregion
 
@@ -28,15 +28,25 @@ namespace MobileControls.Android
         /// </summary>
         public static void Init(Activity activity)
         {
-            var mainThread = SynchronizationContext.Current;
-            PermissionsExtension.RequestGroup = group => Request(activity, mainThread, group == "Camera" ? CameraPermissions : LocationPermissions);
+            PermissionsExtension.RequestGroup = group => Request(activity, group == "Camera" ? CameraPermissions : LocationPermissions);
         }
 
         /// <summary>
-        /// Granted when the app holds every permission; otherwise Android's dialog asks the user, whose answer reaches
-        /// the main thread ahead of the check posted after the request.
+        /// Called by the main activity with each answer of Android's permission dialog; completes this library's request.
         /// </summary>
-        private static Task<PermissionStatus> Request(Activity activity, SynchronizationContext mainThread, string[] permissions)
+        public static void OnRequestPermissionsResult(int requestCode, Permission[] grantResults)
+        {
+            if (requestCode == PermissionRequestCode)
+            {
+                _answer?.TrySetResult(grantResults.Length > 0 && grantResults.All(r => r == Permission.Granted) ? PermissionStatus.Granted : PermissionStatus.Denied);
+            }
+        }
+
+        /// <summary>
+        /// Granted when the app holds every permission; otherwise Android's dialog asks the user, and the task ends with
+        /// the answer the activity hands on.
+        /// </summary>
+        private static Task<PermissionStatus> Request(Activity activity, string[] permissions)
         {
             PermissionStatus Status() => permissions.All(p => activity.CheckSelfPermission(p) == Permission.Granted) ? PermissionStatus.Granted : PermissionStatus.Denied;
 
@@ -44,10 +54,9 @@ namespace MobileControls.Android
             {
                 return Task.FromResult(PermissionStatus.Granted);
             }
-            var answer = new TaskCompletionSource<PermissionStatus>();
+            _answer = new TaskCompletionSource<PermissionStatus>();
             activity.RequestPermissions(permissions, PermissionRequestCode);
-            mainThread.Post(_ => answer.SetResult(Status()), null);
-            return answer.Task;
+            return _answer.Task;
         }
 
         #endregion

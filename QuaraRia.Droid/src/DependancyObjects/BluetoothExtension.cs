@@ -20,6 +20,7 @@ namespace QuaraRia.Droid.DependancyObjects
     public class BluetoothExtension : IBluetoothExtension
     {
         private const int PermissionRequestCode = 7002;
+        private static TaskCompletionSource<PermissionStatus> _answer;
 
         public Task<bool> CreateBond(IDevice device)
         {
@@ -33,7 +34,7 @@ namespace QuaraRia.Droid.DependancyObjects
 
         /// <summary>
         /// Android 12 and later ask for "nearby devices" (scan and connect), earlier versions for the location.
-        /// Android answers on the main thread before the check posted after the request runs.
+        /// The task ends with Android's answer, which the main activity hands on.
         /// </summary>
         public Task<PermissionStatus> RequestPermissionAsync()
         {
@@ -47,10 +48,20 @@ namespace QuaraRia.Droid.DependancyObjects
             {
                 return Task.FromResult(PermissionStatus.Granted);
             }
-            var answer = new TaskCompletionSource<PermissionStatus>();
+            _answer = new TaskCompletionSource<PermissionStatus>();
             activity.RequestPermissions(permissions, PermissionRequestCode);
-            Device.BeginInvokeOnMainThread(() => answer.SetResult(Status()));
-            return answer.Task;
+            return _answer.Task;
+        }
+
+        /// <summary>
+        /// Called by the main activity with each answer of Android's permission dialog; completes the request above.
+        /// </summary>
+        public static void OnRequestPermissionsResult(int requestCode, Permission[] grantResults)
+        {
+            if (requestCode == PermissionRequestCode)
+            {
+                _answer?.TrySetResult(grantResults.Length > 0 && grantResults.All(r => r == Permission.Granted) ? PermissionStatus.Granted : PermissionStatus.Denied);
+            }
         }
     }
 }
